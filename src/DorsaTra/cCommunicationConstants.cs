@@ -1,0 +1,9 @@
+namespace DorsaTra
+{
+    /// <summary>
+    /// Empty placeholder class with no members.
+    /// </summary>
+    class cCommunicationConstants
+    {
+    }
+}

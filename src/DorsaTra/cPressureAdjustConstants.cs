@@ -1,0 +1,11 @@
+    namespace DorsaTra
+{
+    /// <summary>
+    /// This class holds no members.
+    /// </summary>
+    class cPressureAdjustConstants
+    {
+
+    }
+
+}
