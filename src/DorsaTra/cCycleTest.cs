@@ -5,15 +5,6 @@ using LandaTra;
 namespace DorsaTra
 {
     /// <summary>
-    /// Public run state; cCycleTest stays eRUNNING across cycles until stop() is called.
-    /// </summary>
-    public enum eCycleTestState
-    {
-        eIDLE,
-        eRUNNING
-    }
-
-    /// <summary>
     /// Runs the setpoint list again and again, one cSampler per cycle. Nothing happens unless
     /// poll() is called often, since all timing is checked there.
     /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 
-using REPi;
 
 namespace DorsaTra
 {

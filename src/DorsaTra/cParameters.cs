@@ -6,7 +6,7 @@ namespace DorsaTra {
 	public class cParameters {
 		public eTimeUnit TimeUnit { get; set; }
 		public uint ChartSamples { get; set; } = 100;
-		public decimal ChartInterval { get; set; } = 100;
+		public double ChartInterval { get; set; } = 100;
 		public bool ChartAutoScale { get; set; } = true;
 		/// <summary>
 		/// "AUTO" is kept as a literal name in place of a real port.

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using LandaTra;
-using LandaTra.Util;
 
 namespace DorsaTra
 {
@@ -232,7 +231,7 @@ namespace DorsaTra
             {
                 //Efetua adquisição dos dados
                 if ((REPiTEXNetToAdjust.IsPending(cREPiTEXNetConstants.LocalSensorID)) && (ReferenceSensor.Stable) && (PressureRegulator.PressureSensor.Stable) && (PressureRegulator.ReachSetpoint)
-                 && ((PressureRegulator.ConnectionStatus == eRelayConnectionStatus.eNONE) ||
+                 && ((PressureRegulator.ConnectionStatus == eConnectionStatus.eDISCONNECTED) ||
                     ((PressureRegulator.PressureSensor.Stable) && (PressureRegulator.ReachSetpoint)))
                     && REPiTEXNetToAdjust.REPiTEXNet.Sensor.RawStable
                     )
@@ -246,7 +245,7 @@ namespace DorsaTra
                           cREPiTEXNetConstants.LocalSensorID);
                 }
                 if ((REPiTEXNetToAdjust.IsPending(cREPiTEXNetConstants.RemoteSensorID)) && (ReferenceSensor.Stable) && (PressureRegulator.PressureSensor.Stable) && (PressureRegulator.ReachSetpoint)
-                    && ((PressureRegulator.ConnectionStatus == eRelayConnectionStatus.eNONE) ||
+                    && ((PressureRegulator.ConnectionStatus == eConnectionStatus.eDISCONNECTED) ||
                     ((PressureRegulator.PressureSensor.Stable) && (PressureRegulator.ReachSetpoint)))
                     && REPiTEXNetToAdjust.REPiTEXNet.SensorRemote.RawStable
                     )
@@ -525,7 +524,7 @@ namespace DorsaTra
             {
                 foreach (cREPiTEXNetToAdjust REPiTEXNetToAdjust in REPiTEXNetToAdjust)
                 {
-                    if ((REPiTEXNetToAdjust.AdjustStatus != ePressureAdjustStatus.eSTANDING_BY) &&
+                    if ((REPiTEXNetToAdjust.AdjustStatus != ePressureAdjustStatus.eSTAND_BY) &&
                         (REPiTEXNetToAdjust.AdjustStatus != ePressureAdjustStatus.eDONE) &&
                         (REPiTEXNetToAdjust.AdjustStatus != ePressureAdjustStatus.eERROR) &&
                         (REPiTEXNetToAdjust.REPiTEXNet.ConnectionStatus != eConnectionStatus.eCONNECTED))

@@ -1,10 +1,5 @@
-using mbusmaster;
-using mbusmaster.helpers;
 using System.Xml.Serialization;
 using LandaTra;
-using LandaTra.Legends;
-using LandaTra.Util;
-using LandaTra.Util.TREE;
 
 namespace DorsaTra
 {

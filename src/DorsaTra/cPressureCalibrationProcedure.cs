@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 
-using REPi;
 using LandaTra;
 
 namespace DorsaTra

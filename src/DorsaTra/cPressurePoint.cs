@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using OBMETIA.Tools;
-using REPi;
 using System.Windows.Forms;
 
 namespace DorsaTra

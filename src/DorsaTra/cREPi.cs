@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Accord.Statistics;
 using System.Linq;
 
 namespace DorsaTra

@@ -5,9 +5,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Diagnostics;
-using UsbRelayNet;
-using TexAGraphLib;
-using DevCore;
 using System.Xml.Serialization;
 using OBMETIA.Tools;
 

@@ -621,7 +621,7 @@ namespace DorsaTra {
                                             // taking the same device.
                                             if (AssignSerialNumber) {
                                                 cREPiTEXNetAssignment.eAssignResult assignResult = REPiTEXNetAssignment.IsAssigned(this, SerialNumber);
-                                                if (assignResult == cREPiTEXNetAssignment.eAssignResult.eCanBeAssigned) {
+                                                if (assignResult == cREPiTEXNetAssignment.eAssignResult.eIsFreeToAssign) {
                                                     this.SerialNumber = SerialNumber;
                                                     REPiTEXNetAssignment.Assign(this);
                                                     bSerialNumberAssigned = true;
@@ -1693,7 +1693,7 @@ namespace DorsaTra {
                 // sensor configuration.
                 NewRequest.Msg = new byte[6];
                 NewRequest.Msg[0] = (byte)protocol;
-                Buffer.BlockCopy(TexBitConverter.GetBytes(temperatureOffset), 0, NewRequest.Msg, 1, 4);
+                Buffer.BlockCopy(ObmetiaBitConverter.GetBytes(temperatureOffset), 0, NewRequest.Msg, 1, 4);
                 NewRequest.Msg[5] = (byte)sensorsConfiguration;
                 NewRequest.Opcode = cREPiTEXNetOpcodes.OPC_SET_CONFIGURATION;
                 NewRequest.Length = (byte)NewRequest.Msg.Length;
@@ -1741,7 +1741,7 @@ namespace DorsaTra {
                     return false;
                 }
                 protocol = NewRequest.Msg[0];
-                TexBitConverter.FromBytes(NewRequest.Msg, 1, out temperatureOffset);
+                ObmetiaBitConverter.FromBytes(NewRequest.Msg, 1, out temperatureOffset);
                 // A reply of only 5 bytes carries no sensor configuration byte, in which case it
                 // is reported as 0.
                 if (NewRequest.Msg.Length >= 6) {

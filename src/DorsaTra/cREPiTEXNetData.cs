@@ -3,8 +3,6 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using System.Xml.Serialization;
 using System.IO;
 using System.Windows.Forms;
-using DevCore;
-using TexNetREPi;
 using System.Reflection;
 using LandaTra;
 

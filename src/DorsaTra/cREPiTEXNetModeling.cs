@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO.Ports;
 using Microsoft.Win32;
-using Accord.Statistics;
 
-using UsbRelayNet;
 
 namespace DorsaTra
 {

@@ -9,14 +9,8 @@ using System.Xml.Serialization;
 using System.IO;
 using System.Reflection;
 using LandaTra;
-using TEX.Parsers;
 using QuadraticInterpolation;
-using MessageInformation;
 using OBMETIA.Tools;
-using QuickLibrary.UIClasses.PropertyGridEx;
-using QuickLibrary.UIClasses.PropertyGridEx.CustomTypeDescriptors;
-using QuickLibrary.UIClasses.PropertyGridEx.ControlClasses;
-using TexControls;
 
 namespace DorsaTra
 {
@@ -1273,7 +1267,7 @@ namespace DorsaTra
 			return data.ToArray();
 		}
 		/// <summary>
-		/// Reads fields in exactly the order and widths written by getBytes. Each TexBitConverter
+		/// Reads fields in exactly the order and widths written by getBytes. Each ObmetiaBitConverter
 		/// call returns the bytes it consumed, which advances n. Fields are written straight to the
 		/// backing fields, so no change notification is raised; call refresh afterwards if bound
 		/// views must update.
@@ -1283,33 +1277,33 @@ namespace DorsaTra
 			MemoryStream m = new MemoryStream();
 			int n = 0;
 
-			n += TexBitConverter.FromBytes(buffer, n, out this._maxPulseWidth);
-			n += TexBitConverter.FromBytes(buffer, n, out this._minPulseWidth);
-			n += TexBitConverter.FromBytes(buffer, n, out this._tolerance);
-			n += TexBitConverter.FromBytes(buffer, n, out this._toleranceOvershoot);
-			n += TexBitConverter.FromBytes(buffer, n, out this._riseTime);
-			n += TexBitConverter.FromBytes(buffer, n, out this._maxAllowedSpeed);
-			n += TexBitConverter.FromBytes(buffer, n, out this._minAllowedSpeed);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deadRange);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deaccDeltaHigh);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deaccDeltaMed);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deaccHighDec);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deaccMedDec);
-			n += TexBitConverter.FromBytes(buffer, n, out this._deaccLowDec);
-			n += TexBitConverter.FromBytes(buffer, n, out this._accDeltaHigh);
-			n += TexBitConverter.FromBytes(buffer, n, out this._accDeltaMed);
-			n += TexBitConverter.FromBytes(buffer, n, out this._accHighInc);
-			n += TexBitConverter.FromBytes(buffer, n, out this._accMedInc);
-			n += TexBitConverter.FromBytes(buffer, n, out this._accLowInc);
-			n += TexBitConverter.FromBytes(buffer, n, out this._speedToConsiderAcc);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._maxPulseWidth);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._minPulseWidth);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._tolerance);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._toleranceOvershoot);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._riseTime);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._maxAllowedSpeed);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._minAllowedSpeed);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deadRange);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deaccDeltaHigh);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deaccDeltaMed);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deaccHighDec);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deaccMedDec);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._deaccLowDec);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._accDeltaHigh);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._accDeltaMed);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._accHighInc);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._accMedInc);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._accLowInc);
+			n += ObmetiaBitConverter.FromBytes(buffer, n, out this._speedToConsiderAcc);
 			// Bleed widths are read only when the buffer holds at least 64 bytes, the full length
 			// getBytes produces. The fields before them take 60 bytes: 2 UInt16 (4), 8 Single
 			// (32), 3 Int16 (6), 2 Single (8), 3 Int16 (6) and 1 Single (4). A 60-byte buffer
 			// therefore leaves both bleed widths at their current values.
 			if (buffer.Count() >= 64)
 			{
-				n += TexBitConverter.FromBytes(buffer, n, out this._maxPulseWidthBleed);
-				n += TexBitConverter.FromBytes(buffer, n, out this._minPulseWidthBleed);
+				n += ObmetiaBitConverter.FromBytes(buffer, n, out this._maxPulseWidthBleed);
+				n += ObmetiaBitConverter.FromBytes(buffer, n, out this._minPulseWidthBleed);
 			}
 		}
 		/// <summary>

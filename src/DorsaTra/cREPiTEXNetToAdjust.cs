@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using LandaTra;
-using Accord.Math;
-using Accord.Statistics;
 
 namespace DorsaTra
 {

@@ -2,11 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using UsbRelayNet;
-using TexAGraphLib;
-using DevCore;
 using System.Xml.Serialization;
-using TexNetREPi;
 
 namespace DorsaTra
 {

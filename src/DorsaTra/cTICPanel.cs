@@ -1,6 +1,5 @@
 using System.Runtime.Versioning;
 using DorsaTra.AutoTunning;
-using Accord.Statistics.Analysis;
 
 namespace DorsaTra
 {

@@ -1,4 +1,3 @@
-using Modbus.Data;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;

@@ -115,7 +115,7 @@ namespace DorsaTra
             chkConnected.Checked = PressureRegulator.ConnectionStatus == eConnectionStatus.eCONNECTED;
             // Image indices follow the order of imageList1: 0 off, 1 waiting, 2 on. Any status
             // other than not-connected or connecting shows the on image.
-            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eNOT_CONNECTED) btnConnect.ImageIndex = 0;
+            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eDISCONNECTED) btnConnect.ImageIndex = 0;
             else if (PressureRegulator.ConnectionStatus == eConnectionStatus.eCONNECTING) btnConnect.ImageIndex = 1;
             else btnConnect.ImageIndex = 2;
         }
@@ -130,7 +130,7 @@ namespace DorsaTra
         /// </summary>
         private void btnConnectPressureRegulator_Click(object sender, EventArgs e)
         {
-            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eNOT_CONNECTED)
+            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eDISCONNECTED)
             {
                 if (!PressureRegulator.isActive())
                 {
@@ -168,7 +168,7 @@ namespace DorsaTra
             }
             // The image is set from the status right after the call; if Connect returns while
             // still connecting, it shows the waiting image until the next RefreshControls.
-            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eNOT_CONNECTED) btnConnect.ImageIndex = 0;
+            if (PressureRegulator.ConnectionStatus == eConnectionStatus.eDISCONNECTED) btnConnect.ImageIndex = 0;
             else if (PressureRegulator.ConnectionStatus == eConnectionStatus.eCONNECTING) btnConnect.ImageIndex = 1;
             else btnConnect.ImageIndex = 2;
         }

@@ -2,12 +2,9 @@ using System;
 using System.Configuration;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using juP_UC;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.LinearAlgebra.Single;
-using Modbus.IO;
-using REPiDialogControl;
 using System.Drawing;
 namespace DorsaTra
 {

@@ -1,8 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using juP_UC;
-using Modbus.IO;
-using REPiDialogControl;
 using System.Runtime;
 using System.ComponentModel;
 using MathNet.Numerics.LinearAlgebra;

@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using juP_UC;
-using Modbus.IO;
-using REPiDialogControl;
 using System.Runtime;
 using System.ComponentModel;
 using MathNet.Numerics.LinearAlgebra;

@@ -234,7 +234,7 @@ namespace DorsaTra
 		/// </summary>
 		private void btnAbrirREPiTEXNet_Click(object sender, EventArgs e)
 		{
-			if (REPiTEXNet.ConnectionStatus == eConnectionStatus.eNOT_CONNECTED)
+			if (REPiTEXNet.ConnectionStatus == eConnectionStatus.eDISCONNECTED)
 			{
 				// Index 0 is the "AUTO" entry. A null port is passed for it, which leaves the port
 				// choice to Connect.
@@ -251,7 +251,7 @@ namespace DorsaTra
 
 			// The button text is taken from the status after Connect or Disconnect. If a connect
 			// attempt fails, the button keeps reading "Open".
-			if (REPiTEXNet.ConnectionStatus == eConnectionStatus.eNOT_CONNECTED)
+			if (REPiTEXNet.ConnectionStatus == eConnectionStatus.eDISCONNECTED)
 				btnAbrirREPiTEXNet.Text = UIDictionary.Translate("Abrir");
 			else
 				btnAbrirREPiTEXNet.Text = UIDictionary.Translate("Fechar");
