@@ -28,6 +28,7 @@ namespace DorsaTra
             "mbar",
             "psi",
             "mmca",
+            "cmca",
             "kgf/cm²",
             "mmHg"
         };
@@ -46,7 +47,8 @@ namespace DorsaTra
             1.0E6 , // mbar
             14504.0 , // psi
             10197162.0 , // mmca
-            1019.0 , // kgf/cm²
+            1019716.2 , // cmca
+            1019.716 , // kgf/cm²
             750061.0 , // mmHg
         };
         /// <summary>
@@ -62,15 +64,15 @@ namespace DorsaTra
 
             tf = new tPressureResolution();
             tf.Range = 10e3f;
-            tf.DecimalPlaces = new List<int> { 0, 3, 6, 2, 5, 2, 4, 1, 5, 2 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, kgf/cm², mmHg
+            tf.DecimalPlaces = new List<int> { 0, 3, 6, 2, 5, 2, 4, 1, 2, 5, 2 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, cmca, kgf/cm², mmHg
             Resolutions.Add(tf);
             tf = new tPressureResolution();
             tf.Range = 50e3f;
-            tf.DecimalPlaces = new List<int> { 0, 2, 5, 1, 4, 1, 3, 0, 4, 1 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, kgf/cm², mmHg
+            tf.DecimalPlaces = new List<int> { 0, 2, 5, 1, 4, 1, 3, 0, 1, 4, 1 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, cmca, kgf/cm², mmHg
             Resolutions.Add(tf);
             tf = new tPressureResolution();
             tf.Range = 500e3f;
-            tf.DecimalPlaces = new List<int> { 0, 1, 4, 0, 3, 0, 2, 0, 3, 0 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, kgf/cm², mmHg
+            tf.DecimalPlaces = new List<int> { 0, 1, 4, 0, 3, 0, 2, 0, 0, 3, 0 }; // Pa, kPa, MPa, hPa, bar, mbar, psi, mmca, cmca, kgf/cm², mmHg
             Resolutions.Add(tf);
 
         }
