@@ -71,7 +71,7 @@ namespace FCManometer
 
         /// <summary>
         /// Rounds away from zero with a biased offset: moving away from the last output adds 0.5 -
-        /// h, otherwise 0.5 + h. With resolution 1 and h 0.25, from 0 an input of 2.6 gives 3, and
+        /// h, otherwise 0.5 + h. With resolution 1 and h 0.25, from 0 an input of 2.8 gives 3, and
         /// then falling to 2.3 still gives 3 because 2.3 + 0.75 truncates to 3.
         /// </summary>
         public double set(double value)
