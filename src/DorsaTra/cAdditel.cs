@@ -179,8 +179,10 @@ namespace DorsaTra
                 {
                     // disconnect
                     bool bConnected = ConnectionStatus != eConnectionStatus.eDISCONNECTED ;
-                    // The port must be released before PortName can be changed.
+                    // The port must be released before PortName can be changed; the task closes it
+                    // on its next pass.
                     Disconnect();
+                    for (int i = 0; i < 100 && TheSerialPort.IsOpen; i++) Thread.Sleep(10);
 
                     // set port
                     portIdx = -1;

@@ -152,7 +152,7 @@ namespace DorsaTra
         /// A non-null name pins that port and turns auto-detect off. A null name turns auto-detect
         /// back on from the first port. A link that was open is reopened on the new port.
         /// </summary>
-        public void setSerialPort(String comName)
+        public override void setSerialPort(String comName)
         {
             if (comName != null)
             {
@@ -160,10 +160,11 @@ namespace DorsaTra
                 {
                     bool bOpen = ConnectionStatus != eConnectionStatus.eDISCONNECTED;
                     Disconnect();
+                    // The task closes the port on its next pass; PortName can change only then.
+                    for (int i = 0; i < 100 && TheSerialPort.IsOpen; i++) System.Threading.Thread.Sleep(10);
                     portIdx = -1;
                     AutoDetectPort = false;
-                    // Any exception, for example from setting PortName, is swallowed. The pinned
-                    // name still applies on the next setup.
+                    // Any exception, for example from setting PortName, is swallowed.
                     TheSerialPort.PortName = comName;
                     if (bOpen)
                     {

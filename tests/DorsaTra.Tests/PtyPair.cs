@@ -22,6 +22,7 @@ namespace DorsaTra.Tests
         {
             ProgramPort = "/dev/ttyUSB" + number;
             DevicePort = "/tmp/dorsatra-dev" + number;
+            File.Delete(ProgramPort); File.Delete(DevicePort);   // stale links of a killed socat
             socat = Process.Start(new ProcessStartInfo("socat",
                 $"pty,raw,echo=0,link={ProgramPort} pty,raw,echo=0,link={DevicePort}") { UseShellExecute = false });
             for (int i = 0; i < 100 && !(File.Exists(ProgramPort) && File.Exists(DevicePort)); i++)

@@ -1,0 +1,172 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Devices;
+using Xunit;
+
+namespace DorsaTra.Tests
+{
+    public class RegulatorTests
+    {
+        static bool WaitFor(Func<bool> condition, int ms = 4000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > ms) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        static bool Connected(cPressureRegulator r) => r.ConnectionStatus == eConnectionStatus.eCONNECTED;
+
+        [Fact]
+        public void REPiConnectsOnNamedPortAndAutoAndReadsPressure()
+        {
+            using (var pty = new PtyPair(20))
+            using (var device = new REPiStandIn { Running = true, Setpoint = 100, Pressure = 100 })
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = new cREPi();
+                repi.setSerialPort(pty.ProgramPort);
+                repi.Init();
+                repi.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(repi) && repi.PressureSensor.UnfilteredPressure == 100000f));
+                    repi.Disconnect();
+                    repi.setSerialPort(null);
+                    repi.Connect();
+                    Assert.True(WaitFor(() => Connected(repi), 20000));
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void REPiConnectWithTargetRangeRejectsAnotherRange()
+        {
+            using (var pty = new PtyPair(21))
+            using (var device = new REPiStandIn { Running = true, Setpoint = 100, Pressure = 100 })
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = new cREPi();
+                repi.setSerialPort(pty.ProgramPort);
+                repi.Init();
+                repi.Connect(500);
+                try
+                {
+                    Thread.Sleep(1500);
+                    Assert.Equal(0f, repi.PressureSensor.UnfilteredPressure);
+                    Assert.True(repi.Error());
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void REPiSetpointGoPauseStopAndReachSetpoint()
+        {
+            using (var pty = new PtyPair(22))
+            using (var device = new REPiStandIn())
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = new cREPi();
+                repi.setSerialPort(pty.ProgramPort);
+                repi.Init();
+                repi.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(repi)));
+                    repi.Setpoint = 300000;
+                    Assert.True(WaitFor(() => repi.isRegulating() && device.Setpoint == 300));
+                    Assert.True(WaitFor(() => repi.ReachSetpoint && Math.Abs(repi.PressureSensor.Pressure - 300000) <= 8000));
+                    repi.Pause();
+                    Assert.True(WaitFor(() => !repi.isRegulating() && device.Paused));
+                    repi.Stop();
+                    Assert.True(WaitFor(() => !device.Running && repi.PressureSensor.UnfilteredPressure == 0));
+                    Assert.False(repi.ReachSetpoint);
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void SetSerialPortWhileConnectedMovesToTheNewPort()
+        {
+            using (var pty1 = new PtyPair(23))
+            using (var pty2 = new PtyPair(24))
+            using (var repi1 = new REPiStandIn { Running = true, Setpoint = 100, Pressure = 100 })
+            using (var repi2 = new REPiStandIn { Running = true, Setpoint = 200, Pressure = 200 })
+            using (var adt1 = new AdditelStandIn { Pressure = 100 })
+            using (var adt2 = new AdditelStandIn { Pressure = 200 })
+            {
+                foreach (var pair in new[] { Tuple.Create((cPressureRegulator)new cREPi(), (DeviceStandIn)repi1, (DeviceStandIn)repi2),
+                                             Tuple.Create((cPressureRegulator)new cAdditel(), (DeviceStandIn)adt1, (DeviceStandIn)adt2) })
+                {
+                    cPressureRegulator regulator = pair.Item1;
+                    pair.Item2.Start(pty1.DevicePort, 9600);
+                    pair.Item3.Start(pty2.DevicePort, 9600);
+                    regulator.setSerialPort(pty1.ProgramPort);
+                    regulator.Init();
+                    regulator.Connect();
+                    try
+                    {
+                        Assert.True(WaitFor(() => Connected(regulator) && regulator.PressureSensor.UnfilteredPressure == 100000f));
+                        regulator.setSerialPort(pty2.ProgramPort);
+                        Assert.True(WaitFor(() => Connected(regulator) && regulator.PressureSensor.UnfilteredPressure == 200000f));
+                    }
+                    finally { regulator.Disconnect(); }
+                    pair.Item2.Dispose();
+                    pair.Item3.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void AdditelConnectsOnNamedPortAndAutoAndReadsPressureInPa()
+        {
+            using (var pty = new PtyPair(25))
+            using (var device = new AdditelStandIn { Pressure = 250 })
+            {
+                device.Start(pty.DevicePort, 9600);
+                var additel = new cAdditel();
+                additel.setSerialPort(pty.ProgramPort);
+                additel.Init();
+                additel.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(additel) && additel.PressureSensor.UnfilteredPressure == 250000f));
+                    Assert.Equal("KPA", device.Unit);
+                    additel.Disconnect();
+                    additel.setSerialPort(null);
+                    additel.Connect();
+                    Assert.True(WaitFor(() => Connected(additel) && !additel.Error(), 20000));
+                }
+                finally { additel.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void AdditelStableFlagFollowsThePressure()
+        {
+            using (var pty = new PtyPair(26))
+            using (var device = new AdditelStandIn { Unit = "KPA", Pressure = 250 })
+            {
+                device.Start(pty.DevicePort, 9600);
+                var additel = new cAdditel();
+                additel.setSerialPort(pty.ProgramPort);
+                additel.Init();
+                additel.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => additel.PressureSensor.Stable, 5000));
+                    device.Pressure = 300;
+                    Assert.True(WaitFor(() => !additel.PressureSensor.Stable, 1000));
+                }
+                finally { additel.Disconnect(); }
+            }
+        }
+    }
+}
