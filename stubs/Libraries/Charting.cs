@@ -170,17 +170,27 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		/// <summary>The stand-in scales at every paint; this just repaints.</summary>
 		public void RecalculateAxesScale() { Owner?.Repaint(); }
 
-		static void Range(Axis axis, IEnumerable<double> values, out double min, out double max)
+		/// <summary>Axis range from Minimum/Maximum, or from the data rounded out to a plain step.</summary>
+		static void Range(Axis axis, IEnumerable<double> values, out double min, out double max, out double step)
 		{
 			var v = values.Where(x => !double.IsNaN(x) && !double.IsInfinity(x)).ToList();
 			min = !double.IsNaN(axis.Minimum) ? axis.Minimum : (v.Count > 0 ? v.Min() : 0);
 			max = !double.IsNaN(axis.Maximum) ? axis.Maximum : (v.Count > 0 ? v.Max() : 1);
-			if (double.IsNaN(axis.Minimum) && double.IsNaN(axis.Maximum) && v.Count > 0)
-			{
-				double pad = (max - min) * 0.05;
-				min -= pad; max += pad;
-			}
 			if (max <= min) { min -= 1; max += 1; }
+			step = axis.Interval;
+			if (step <= 0)
+			{
+				double raw = (max - min) / 5, mag = Math.Pow(10, Math.Floor(Math.Log10(raw))), f = raw / mag;
+				step = (f <= 1 ? 1 : f <= 2 ? 2 : f <= 5 ? 5 : 10) * mag;
+			}
+			if (double.IsNaN(axis.Minimum)) min = Math.Floor(min / step) * step;
+			if (double.IsNaN(axis.Maximum)) max = Math.Ceiling(max / step) * step;
+		}
+
+		static IEnumerable<double> Ticks(double lo, double hi, double step)
+		{
+			for (int k = 0; lo + k * step <= hi + step / 1000 && k <= 100; k++)
+				yield return Math.Abs(lo + k * step) < step / 1e6 ? 0 : lo + k * step;
 		}
 
 		static string Label(Axis axis, double v)
@@ -200,9 +210,9 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		{
 			var font = SystemFonts.DefaultFont;
 			bool secondary = series.Any(s => s.YAxisType == AxisType.Secondary);
-			Range(AxisX, series.SelectMany(s => s.Points.Select(p => p.XValue)), out double x0, out double x1);
-			Range(AxisY, series.Where(s => s.YAxisType == AxisType.Primary).SelectMany(s => s.Points.Select(p => p.YValues[0])), out double y0, out double y1);
-			Range(AxisY2, series.Where(s => s.YAxisType == AxisType.Secondary).SelectMany(s => s.Points.Select(p => p.YValues[0])), out double z0, out double z1);
+			Range(AxisX, series.SelectMany(s => s.Points.Select(p => p.XValue)), out double x0, out double x1, out double sx);
+			Range(AxisY, series.Where(s => s.YAxisType == AxisType.Primary).SelectMany(s => s.Points.Select(p => p.YValues[0])), out double y0, out double y1, out double sy);
+			Range(AxisY2, series.Where(s => s.YAxisType == AxisType.Secondary).SelectMany(s => s.Points.Select(p => p.YValues[0])), out double z0, out double z1, out double sz);
 
 			float titleH = Math.Max(AxisX.TitleFont.Height, AxisY.TitleFont.Height);
 			var plot = new RectangleF(rect.Left + titleH + 60, rect.Top + 10, 0, 0);
@@ -215,22 +225,25 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			Func<double, double, double, float> py = (y, lo, hi) => (float)(plot.Bottom - (y - lo) / (hi - lo) * plot.Height);
 			var black = Brushes.Black;
 
-			const int ticks = 5;
-			using (var gridX = GridPen(AxisX))
-			using (var gridY = GridPen(AxisY))
-				for (int i = 0; i <= ticks; i++)
+			using (var grid = GridPen(AxisX))
+				foreach (double x in Ticks(x0, x1, sx))
 				{
-					float fx = plot.Left + plot.Width * i / ticks, fy = plot.Bottom - plot.Height * i / ticks;
-					g.DrawLine(gridX, fx, plot.Top, fx, plot.Bottom);
-					g.DrawLine(gridY, plot.Left, fy, plot.Right, fy);
-					string lx = Label(AxisX, x0 + (x1 - x0) * i / ticks);
-					g.DrawString(lx, font, black, fx - g.MeasureString(lx, font).Width / 2, plot.Bottom + 3);
-					string ly = Label(AxisY, y0 + (y1 - y0) * i / ticks);
-					g.DrawString(ly, font, black, plot.Left - g.MeasureString(ly, font).Width - 3, fy - font.Height / 2);
-					if (secondary)
-						using (var b = new SolidBrush(AxisY2.LabelStyle.ForeColor))
-							g.DrawString(Label(AxisY2, z0 + (z1 - z0) * i / ticks), font, b, plot.Right + 3, fy - font.Height / 2);
+					g.DrawLine(grid, px(x), plot.Top, px(x), plot.Bottom);
+					string l = Label(AxisX, x);
+					g.DrawString(l, font, black, px(x) - g.MeasureString(l, font).Width / 2, plot.Bottom + 3);
 				}
+			using (var grid = GridPen(AxisY))
+				foreach (double y in Ticks(y0, y1, sy))
+				{
+					float fy = py(y, y0, y1);
+					g.DrawLine(grid, plot.Left, fy, plot.Right, fy);
+					string l = Label(AxisY, y);
+					g.DrawString(l, font, black, plot.Left - g.MeasureString(l, font).Width - 3, fy - font.Height / 2);
+				}
+			if (secondary)
+				using (var b = new SolidBrush(AxisY2.LabelStyle.ForeColor))
+					foreach (double z in Ticks(z0, z1, sz))
+						g.DrawString(Label(AxisY2, z), font, b, plot.Right + 3, py(z, z0, z1) - font.Height / 2);
 			using (var pen = new Pen(AxisX.LineColor, Math.Max(1, AxisX.LineWidth)))
 				g.DrawRectangle(pen, plot.Left, plot.Top, plot.Width, plot.Height);
 			if (secondary)
