@@ -23,13 +23,12 @@ namespace LandaTra
 
     protected override void OnAddingNew(AddingNewEventArgs e)
     {
+      base.OnAddingNew(e);
       failedToAdd = e.NewObject == null;
       if (failedToAdd)
       {
         ErrorCount++;
       }
-
-      base.OnAddingNew(e);
     }
 
     public void CopyTo(SafeBindingList<T> target)

@@ -11,7 +11,7 @@ namespace OBMETIA.Tools
     /// </summary>
     internal static class ObmetiaBitConverter
     {
-        public static readonly bool IsLittleEndian;
+        public static readonly bool IsLittleEndian = BitConverter.IsLittleEndian;
         
         /// <summary>
         /// Returns the IEEE 754 bit pattern, not a numeric conversion: 1.0 gives
@@ -107,7 +107,7 @@ namespace OBMETIA.Tools
         public static int FromBytes(byte[] value, int startIndex, out bool outValue)
         {
             outValue = BitConverter.ToBoolean(value, startIndex);
-            return Marshal.SizeOf(outValue);
+            return sizeof(bool);
         }
 
         public static char ToChar(byte[] value, int startIndex)
@@ -118,7 +118,7 @@ namespace OBMETIA.Tools
         public static int FromBytes(byte[] value, int startIndex, out char outValue)
         {
             outValue = BitConverter.ToChar(value, startIndex);
-            return Marshal.SizeOf(outValue);
+            return sizeof(char);
         }
 
         [SecuritySafeCritical]
