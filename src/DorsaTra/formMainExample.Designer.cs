@@ -418,6 +418,8 @@ namespace DorsaTra
 			resources.ApplyResources(this.dataGridSampler, "dataGridSampler");
 			this.dataGridSampler.Name = "dataGridSampler";
 			this.dataGridSampler.RowTemplate.Height = 24;
+			this.dataGridSampler.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dataGridSampler_CellFormatting);
+			this.dataGridSampler.CellParsing += new System.Windows.Forms.DataGridViewCellParsingEventHandler(this.dataGridSampler_CellParsing);
 			// 
 			// dataGridTests
 			// 

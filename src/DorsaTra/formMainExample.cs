@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Diagnostics;
 
-using uTexConverters;
 
 using DorsaTra.Models;
 using FCManometer;
@@ -64,7 +63,7 @@ namespace DorsaTra
 			selectUnitsMenu(ePressureUnits.ePUNIT_KPA);
 
 			UnitTempo.DataSource = TimeUnitConverter.TimeUnits.ToList();
-			UnitTempo.DisplayMember = "Vale"; //valor exibido pela combo
+			UnitTempo.DisplayMember = "Key"; //valor exibido pela combo
 			UnitTempo.ValueMember = "Key";
 			UnitTempo.Format += UnitTempo_Format;
 
@@ -97,17 +96,21 @@ namespace DorsaTra
 			// These columns exist only after DataSource is assigned. Hiding them any earlier would
 			// look up a column that does not exist yet.
 			dataGridTests.Columns["isRunning"].Visible = false;
-			dataGridSampler.DataSource = ResultsBindingSrc;
-			dataGridSampler.DataMember = "Samples";
-			dataGridSampler.Columns["Unit"].Visible = false;
+			// Mono's DataGridView takes the columns of a "Samples" DataMember from the list type
+			// instead of its items and throws when the tests list grows, so the samples grid shows
+			// one test's own Samples list (see showSamples).
+			showSamples(new cSampler());
 			if (Parameters.Sampler == null)
 				Parameters.Sampler = new cSampler();
 
+			selectUnitsMenu(Parameters.PressureUnit);
 			reloadChart();
 			// ready stays false until setup is done, so the CheckedChanged and
 			// SelectedIndexChanged handlers ignore the events that data binding raises while the
 			// form is being built.
 			ready = true;
+			// The saved auto-scale and Min/Max are applied now that the handler runs.
+			AutoEscalaY_CheckedChanged(AutoEscalaY, EventArgs.Empty);
 			UIDictionary.ChangeLanguage("en-US");
 			UpdateUnit();
 		}
@@ -375,12 +378,13 @@ namespace DorsaTra
 					CurrentSampler = CycleTest.Sampler;
 					if (CurrentSampler != null)
 					{
+						showSamples(CurrentSampler);
 						Grafico.Series[0].Points.Clear();
 						lastAddedId = 0;
 
 						for (int i = 0; i < CurrentSampler.Samples.Count; i++)
 						{
-							Grafico.Series[0].Points.AddXY(CurrentSampler.Samples[i].Timming, cPressureUnit.Convert(CurrentSampler.Samples[i].Pressure, CurrentSampler.Samples[i].Unit, REPiTEXNet.LocalSensorProperties.Unit));
+							Grafico.Series[0].Points.AddXY(TimeUnitConverter.convertMsToUnit(CurrentSampler.Samples[i].Timming, ChartTime.Unit), cPressureUnit.Convert(CurrentSampler.Samples[i].Pressure, CurrentSampler.Samples[i].Unit, REPiTEXNet.LocalSensorProperties.Unit));
 							lastAddedId = CurrentSampler.Samples[i].Id;
 						}
 					}
@@ -394,7 +398,7 @@ namespace DorsaTra
 					var s = CurrentSampler.Samples.Last();
 					if (s.Id != lastAddedId)
 					{
-						Grafico.Series[0].Points.AddXY(s.Timming, cPressureUnit.Convert(s.Pressure, s.Unit, REPiTEXNet.LocalSensorProperties.Unit));
+						Grafico.Series[0].Points.AddXY(TimeUnitConverter.convertMsToUnit(s.Timming, ChartTime.Unit), cPressureUnit.Convert(s.Pressure, s.Unit, REPiTEXNet.LocalSensorProperties.Unit));
 						lastAddedId = s.Id;
                         // Settings and results are written to the XML file each time a new
                         // cycle-test sample is charted.
@@ -799,6 +803,15 @@ namespace DorsaTra
 				}
 		}
 
+		/// <summary>
+		/// Lists the samples of one test in dataGridSampler; the Unit column stays hidden.
+		/// </summary>
+		void showSamples(cSampler sampler)
+		{
+			dataGridSampler.DataSource = sampler.Samples;
+			dataGridSampler.Columns["Unit"].Visible = false;
+		}
+
 		private void button2_Click(object sender, EventArgs e)
 		{
 			CycleTest.stop();
@@ -828,10 +841,12 @@ namespace DorsaTra
 
 				for (int j = 0; j < ct.Samples.Count; j++)
 				{
-					ser.Points.AddXY(ct.Samples[j].Timming, cPressureUnit.Convert(ct.Samples[j].Pressure, ct.Samples[j].Unit, REPiTEXNet.LocalSensorProperties.Unit));
+					ser.Points.AddXY(TimeUnitConverter.convertMsToUnit(ct.Samples[j].Timming, ChartTime.Unit), cPressureUnit.Convert(ct.Samples[j].Pressure, ct.Samples[j].Unit, REPiTEXNet.LocalSensorProperties.Unit));
 				}
 				Grafico.Series.Add(ser);
 			}
+			if (selRows.Count > 0)
+				showSamples(selRows[0].DataBoundItem as cSampler);
 
 			// Any exception from rescaling is swallowed here, for example when the selected tests
 			// have no samples.
