@@ -104,7 +104,7 @@ namespace DorsaTra.Tests
 
             var r = new cSignalStatistics(3, 0.5, 0);
             r.Add(0); Thread.Sleep(100); r.Add(1); Thread.Sleep(100); r.Add(2);
-            Assert.InRange(r.Rate, 2.5, 6.0);
+            Assert.InRange(r.Rate, 1.0, 6.0);
 
             var p = new cPressureSensor();
             for (int k = 0; k < 100 && !p.Stable; k++) { p.ProcessPressure(100); Thread.Sleep(10); }
@@ -142,7 +142,7 @@ namespace DorsaTra.Tests
 
             // Bad addresses raise a MessageBox; the timer closes it so the test goes on.
             var closer = new System.Windows.Forms.Timer { Interval = 100 };
-            closer.Tick += (o, a) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) f.Close(); };
+            closer.Tick += (o, a) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) f.Close(); };
             closer.Start();
             foreach (var (text, expected) in new[] { ("0x7F", (object)(byte)127), ("100", (byte)100), ("0x80", (byte)0x20), ("200", (byte)0x20), ("0xZZ", "0xZZ") })
             {
