@@ -1,0 +1,117 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Devices;
+using Xunit;
+
+namespace DorsaTra.Tests
+{
+    /// <summary>cREPiTEXNet against the REPiTEXNet stand-in on ptys 0-9.</summary>
+    public class REPiTEXNetTests
+    {
+        static bool WaitFor(Func<bool> condition, int ms = 10000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > ms) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        static cREPiTEXNet Connected(PtyPair pty)
+        {
+            var driver = new cREPiTEXNet();
+            driver.SerialPort = pty.ProgramPort;
+            driver.Connect();
+            Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            return driver;
+        }
+
+        [Fact]
+        public void ConnectsOnNamedPortAndOnAutoThenDisconnects()
+        {
+            using (var pty = new PtyPair(0))
+            using (var device = new REPiTEXNetStandIn())
+            {
+                device.Start(pty.DevicePort);
+                var named = Connected(pty);
+                named.Disconnect();
+                Assert.Equal(eConnectionStatus.eDISCONNECTED, named.ConnectionStatus);
+
+                var auto = new cREPiTEXNet();
+                auto.SerialPort = null;
+                auto.Connect();
+                Assert.True(WaitFor(() => auto.ConnectionStatus == eConnectionStatus.eCONNECTED, 30000));
+                Assert.Equal(pty.ProgramPort, auto.CurrentSerialPort);
+                auto.Disconnect();
+                Assert.True(WaitFor(() => auto.ConnectionStatus == eConnectionStatus.eDISCONNECTED));
+            }
+        }
+
+        [Fact]
+        public void IdentifiesTheDeviceAndTakesTheRangeFromTheModel()
+        {
+            using (var pty = new PtyPair(1))
+            using (var device = new REPiTEXNetStandIn { SerialNumber = "SN123456789", Version = "1.0.0.7", Model = "REPi-104-20/0000-1" })
+            {
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                Assert.Equal("SN123456789", driver.SerialNumber);
+                Assert.Equal("1.0.0.7", driver.Version);
+                Assert.Equal("REPi-104-20/0000-1", driver.Model);
+                Assert.Equal(10000f, driver.Sensor.Range);
+                Assert.Equal(10000f, driver.SensorRemote.Range);
+                driver.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ReadsPressuresAndTemperatureWhileConnected()
+        {
+            using (var pty = new PtyPair(2))
+            using (var device = new REPiTEXNetStandIn { SensorOffset = 7f, Temperature = 31.25f })
+            {
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 7f && driver.SensorRemote.UnfilteredPressure == 7f
+                    && driver.TemperatureSensor.Temperature == 31.25f));
+                device.SensorOffset = 9f;
+                Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 9f));
+                driver.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SetpointAndRunPauseStopZeroReachTheRegulator()
+        {
+            using (var pty = new PtyPair(3))
+            using (var device = new REPiTEXNetStandIn())
+            {
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                Func<float> reading = () => driver.Sensor.UnfilteredPressure;
+
+                Assert.True(driver.setSetpoint(1000f));
+                Assert.Equal(1000f, device.Setpoint);
+                device.Setpoint = 800f;
+                Assert.True(driver.getSetpoint(out float setpoint));
+                Assert.Equal(800f, setpoint);
+
+                Assert.True(driver.regulatorRun());
+                Assert.True(WaitFor(() => reading() > 400f));
+                Assert.True(driver.regulatorPause());
+                float held = device.Reading;
+                Assert.True(WaitFor(() => reading() == held));
+                Thread.Sleep(200);
+                Assert.Equal(held, reading());
+                Assert.True(driver.regulatorStop());
+                Assert.True(WaitFor(() => Math.Abs(reading() - device.SensorOffset) < 1f));
+                Assert.True(driver.regulatorZero());
+                Assert.True(WaitFor(() => Math.Abs(reading()) < 0.5f));
+                driver.Disconnect();
+            }
+        }
+    }
+}
