@@ -85,9 +85,9 @@ namespace DorsaTra
         {
 
             ePressureUnits PressureUnit = DorsaTraParameters.PressureUnit;
-            double Presure = PressureRegulator.PressureSensor.Pressure;
+            double Presure = cPressureUnit.Convert(PressureRegulator.PressureSensor.Pressure, PressureRegulator.PressureSensor.Unit, PressureUnit);
             double UnfilteredPressure = PressureRegulator.PressureSensor.UnfilteredPressure;            
-            double Setpoint = PressureRegulator.Setpoint;
+            double Setpoint = cPressureUnit.Convert(PressureRegulator.Setpoint, PressureRegulator.PressureSensor.Unit, PressureUnit);
             lblPressure.Text = cPressureUnit.GetPressureString(Presure, PressureUnit, PressureSensorConfiguration.PositiveRange, true);
             if (PressureRegulator.PressureSensor.Stable)
             {

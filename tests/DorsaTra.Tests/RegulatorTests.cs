@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using System.Windows.Forms;
 using Devices;
 using Xunit;
 
@@ -166,6 +167,85 @@ namespace DorsaTra.Tests
                     Assert.True(WaitFor(() => !additel.PressureSensor.Stable, 1000));
                 }
                 finally { additel.Disconnect(); }
+            }
+        }
+
+        static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true)[0];
+
+        [Fact]
+        public void PressureRegulatorControlConnectsFromThePortListAndShowsTheChosenUnit()
+        {
+            using (var pty = new PtyPair(27))
+            using (var device = new REPiStandIn { Running = true, Setpoint = 100, Pressure = 100 })
+            using (var form = new Form())
+            {
+                device.Start(pty.DevicePort, 9600);
+                var ctrl = new ctrlPressureRegulator { Dock = DockStyle.Fill };
+                ctrl.DorsaTraParameters = new cDorsaTraParameters { PressureUnit = ePressureUnits.ePUNIT_KPA };
+                ctrl.PressureRegulator = new cREPi();
+                form.Controls.Add(ctrl);
+                form.Show();
+                var combo = Find<ComboBox>(ctrl, "comboSerial");
+                var button = Find<Button>(ctrl, "btnConnect");
+                typeof(ctrlPressureRegulator).GetMethod("ComboSerial_DropDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(ctrl, new object[] { combo, EventArgs.Empty });
+                Assert.Equal("AUTO", combo.Items[0]);
+                combo.SelectedItem = pty.ProgramPort;
+                button.PerformClick();
+                try
+                {
+                    Assert.Equal(1, button.ImageIndex);
+                    Assert.True(WaitFor(() => Connected(ctrl.PressureRegulator) && ctrl.PressureRegulator.PressureSensor.UnfilteredPressure == 100000f));
+                    ctrl.PressureRegulator.Setpoint = 150000;
+                    Assert.True(WaitFor(() => device.Setpoint == 150));
+                    ctrl.RefreshControls();
+                    Assert.Equal(2, button.ImageIndex);
+                    Assert.True(Find<CheckBox>(ctrl, "chkConnected").Checked);
+                    Assert.EndsWith(" kPa", Find<Label>(ctrl, "lblPressure").Text);
+                    Assert.Equal(150.0, double.Parse(Find<Label>(ctrl, "lblSetpoint").Text.Replace(" kPa", "")), 3);
+                }
+                finally { button.PerformClick(); }
+                Assert.Equal(0, button.ImageIndex);
+            }
+        }
+
+        [Fact]
+        public void SetupControlsEditTheRegulatorAndShowLiveReadings()
+        {
+            using (var pty = new PtyPair(28))
+            using (var device = new REPiStandIn { Running = true, Setpoint = 100, Pressure = 100 })
+            using (var form = new Form())
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = new cREPi();
+                var setup = new ctrlPressureRegulatorSetup { PressureRegulator = repi, Dock = DockStyle.Left };
+                var repiSetup = new ctrlREPIiSetup { REPi = repi, Dock = DockStyle.Right };
+                repiSetup.DorsaTraParameters.PressureUnit = ePressureUnits.ePUNIT_KPA;
+                form.Controls.Add(setup);
+                form.Controls.Add(repiSetup);
+                form.Show();
+                repi.setSerialPort(pty.ProgramPort);
+                repi.Init();
+                repi.Connect();
+                try
+                {
+                    var tolerance = Find<TextBox>(setup, "edtTolerance");
+                    tolerance.Text = (0.05).ToString();
+                    tolerance.DataBindings["Text"].WriteValue();
+                    var window = Find<TextBox>(repiSetup, "edtWindow");
+                    window.Text = "20";
+                    window.DataBindings["Text"].WriteValue();
+                    Assert.Equal(0.05f, repi.Tolerance);
+                    Assert.Equal(20u, repi.PressureSensor.SignalStatistics.Window);
+                    Assert.True(WaitFor(() => repi.PressureSensor.Stable, 5000));
+                    setup.RefreshControls();
+                    repiSetup.RefreshControls();
+                    Assert.Equal("100000 Pa", Find<Label>(setup, "lblPressure").Text.Trim());
+                    Assert.Equal("100.0 kPa", Find<Label>(repiSetup, "lblPressureRegulatorPressure").Text.Trim());
+                    Assert.True(Find<CheckBox>(setup, "chkPressureRegulatorStable").Checked);
+                    Assert.True(Find<CheckBox>(repiSetup, "chkPressureRegulatorStable").Checked);
+                }
+                finally { repi.Disconnect(); }
             }
         }
     }
