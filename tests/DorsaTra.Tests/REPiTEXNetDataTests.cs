@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace DorsaTra.Tests
+{
+	public class REPiTEXNetDataTests
+	{
+		static void Click(Control root, string name) => ((Button)root.Controls.Find(name, true).Single()).PerformClick();
+
+		[Fact]
+		public void ThermalCompensationCapturesColdAndHotAndCalculatesCoefficients()
+		{
+			var pressure = new cPressureSensor();
+			var temperature = new cTemperatureSensor();
+			var props = new cThermalCompensationProperties();
+			using (var form = new Form())
+			{
+				var ctrl = new ctrlThermalCompensation();
+				ctrl.setPressureSensor(pressure);
+				ctrl.setTemperatureSensor(temperature);
+				ctrl.setProtperties(props);
+				form.Controls.Add(ctrl);
+				form.Show();
+				foreach (var (suffix, t, zero, span) in new[] { ("Cold", 20f, 10f, 1010f), ("Hot", 60f, 50f, 1070f) })
+				{
+					temperature.ResetStatistics(); temperature.ProcessTemperature(t);
+					Click(ctrl, "btnT" + suffix);
+					pressure.ResetStatistics(); pressure.ProcessPressure(zero);
+					Click(ctrl, "btnZero" + suffix);
+					pressure.ResetStatistics(); pressure.ProcessPressure(span);
+					Click(ctrl, "btnSpan" + suffix);
+				}
+				Click(ctrl, "button7");
+				Application.DoEvents();
+				Assert.Equal(new[] { 20.0, 60, 10, 50, 1010, 1070 }, new[] { props.TCold, props.THot, props.ZeroCold, props.ZeroHot, props.SpanCold, props.SpanHot });
+				Assert.Equal(1.0, props.coefA, 9);                  // zero drifts 40 over 40 degrees
+				Assert.Equal(0.02 / 40, props.coefB, 9);            // span 1000 -> 1020
+			}
+		}
+	}
+}
