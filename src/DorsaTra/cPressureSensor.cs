@@ -181,6 +181,16 @@ namespace DorsaTra
             }
         }
         /// <summary>
+        /// Distance of the latest unfiltered reading from the filtered pressure.
+        /// </summary>
+        public float PressureNoise
+        {
+            get
+            {
+                return Math.Abs(_UnfilteredPressure - _Pressure);
+            }
+        }
+        /// <summary>
         /// Situão de estabilidade da medicao do sensor de pressão
         /// </summary>
         public bool Stable

@@ -11,7 +11,7 @@ using QuadraticInterpolation;
 using OBMETIA.Tools;
 
 namespace DorsaTra {
-    public class cREPiTEXNet : cREPiTEXNetProperties {
+    public partial class cREPiTEXNet : cREPiTEXNetProperties {
         public delegate void REPiTEXNetEvent(object sender, REPiTEXNetEventArgs e);
 
         /// <summary>
@@ -92,6 +92,7 @@ namespace DorsaTra {
             public static readonly byte OPC_ZERO                                       = (byte)'z';
             public static readonly byte OPC_SET_INTERPOLATION_QUADRATIC_SINGLE         = (byte)'K';
             public static readonly byte OPC_GET_INTERPOLATION_QUADRATIC_SINGLE         = (byte)'k';
+            public static readonly byte OPC_SET_AUTOTUNING                             = (byte)'A';
         }//;
 
         /// <summary>

@@ -79,10 +79,8 @@ namespace DorsaTra
                     {
                         return false;
                     }
-                    // Both halves are masked with 0x0000FFFF, and pressure shifted left 16 bits
-                    // falls outside that mask. So only the rate term survives: for a rate of 2.5,
-                    // the value is 25.
-                    value2 = (0x0000FFFF & ((uint)(value << 16))) | (0x0000FFFF & (uint)(leakConfigRateY[i] * 10));
+                    // For a pressure of 100 and a rate of 2.5 the value is 0x00640019.
+                    value2 = (0xFFFF0000 & ((uint)(value << 16))) | (0x0000FFFF & (uint)(leakConfigRateY[i] * 10));
                     REPi.LocalParamsFile[i] = value2;
                 }
                 

@@ -40,8 +40,7 @@ namespace DorsaTra.AutoTunning
             return NoiseMeterState;
         }
         /// <summary>
-        /// Passes run 10 ms apart until DONE, IDLE, ERROR or a stop request. A stop request leaves
-        /// the state unchanged and needStop set, so start() still refuses afterwards.
+        /// Passes run 10 ms apart until DONE, IDLE, ERROR or a stop request.
         /// </summary>
         void poll()
         {
@@ -56,6 +55,12 @@ namespace DorsaTra.AutoTunning
 
                 }
                 System.Threading.Thread.Sleep(10);
+            }
+            // A stop request ends in IDLE and clears the flag, so start() can be called again.
+            if (needStop)
+            {
+                NoiseMeterState = eNoiseMeterState.eIDLE;
+                needStop = false;
             }
         }
         /// <summary>

@@ -246,7 +246,7 @@ namespace DorsaTra.AutoTunning
                 // The timer is stopped before this division, so ElapsedMilliseconds is fixed and
                 // more than 2000, never zero.
                 float deltaP = (finalPressure - initialPressure) / VQTimer.ElapsedMilliseconds;
-                StepLog.Add(new StringValue("Taxa de variação: " + deltaP+ "Pa/s"));
+                StepLog.Add(new StringValue("Taxa de variação: " + deltaP+ "Pa/ms"));
                 if (isVaccum)
                     deltaP = -deltaP;
                 if (deltaP > 0.2)
@@ -407,7 +407,7 @@ namespace DorsaTra.AutoTunning
                     VQTimer.Stop();
                     REPi.regulatorPause();
                     float deltaP = -(finalPressure - initialPressure) / VQTimer.ElapsedMilliseconds;
-                    StepLog.Add(new StringValue("Taxa de variação: " + deltaP+"Pa/s"));
+                    StepLog.Add(new StringValue("Taxa de variação: " + deltaP+"Pa/ms"));
 
                     if (deltaP > 0.2)
                     {
@@ -432,7 +432,7 @@ namespace DorsaTra.AutoTunning
                         else
                         {
                             VQResponseState = eVQResponseState.eERROR;
-                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 2500us "));
+                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 10000us "));
                         }
                     }
                 }
@@ -446,7 +446,7 @@ namespace DorsaTra.AutoTunning
                     VQTimer.Stop();
                     REPi.regulatorPause();
                     float deltaP = (finalPressure - initialPressure) / VQTimer.ElapsedMilliseconds;
-                    StepLog.Add(new StringValue("Taxa de variação: " + deltaP+"Pa/s"));
+                    StepLog.Add(new StringValue("Taxa de variação: " + deltaP+"Pa/ms"));
                     if (deltaP > 0.2)
                     {
                         minVQPulseMeasured = Math.Min(minVQPulseMeasured, VQPulseWidth);
@@ -465,7 +465,7 @@ namespace DorsaTra.AutoTunning
                         else
                         {
                             VQResponseState = eVQResponseState.eERROR;
-                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 2500us "));
+                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 10000us "));
                         }
                     }
                 }
@@ -596,7 +596,7 @@ namespace DorsaTra.AutoTunning
                     VQTimer.Stop();
                     REPi.regulatorPause();
                     float deltaP = -(finalPressure - initialPressure) / VQTimer.ElapsedMilliseconds;
-                    StepLog.Add(new StringValue("Bleed Taxa de variação: " + deltaP+"Pa/s"));
+                    StepLog.Add(new StringValue("Bleed Taxa de variação: " + deltaP+"Pa/ms"));
                     if (deltaP < -0.2)
                     {
                         minVQPulseMeasuredBleed = VQPulseWidthBleed;
@@ -616,7 +616,7 @@ namespace DorsaTra.AutoTunning
                         else
                         {
                             VQResponseState = eVQResponseState.eERROR;
-                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 2500us "));
+                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 10000us "));
                         }
                     }
                 }
@@ -630,7 +630,7 @@ namespace DorsaTra.AutoTunning
                     VQTimer.Stop();
                     REPi.regulatorPause();
                     float deltaP = (finalPressure - initialPressure) / VQTimer.ElapsedMilliseconds;
-                    StepLog.Add(new StringValue("Bleed Taxa de variação: " + deltaP+"Pa/s"));
+                    StepLog.Add(new StringValue("Bleed Taxa de variação: " + deltaP+"Pa/ms"));
                     if (deltaP < -0.2)
                     {
                         minVQPulseMeasuredBleed = VQPulseWidthBleed;
@@ -649,7 +649,7 @@ namespace DorsaTra.AutoTunning
                         else
                         {
                             VQResponseState = eVQResponseState.eERROR;
-                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 2500us "));
+                            StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 10000us "));
                         }
                     }
                 }
