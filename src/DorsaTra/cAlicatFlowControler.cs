@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using System.IO.Ports;
 using System.Threading;
 using System.Diagnostics;
+using System.Globalization;
 using System.Windows.Forms;
-using Accord.Statistics.Moving;
 
 namespace DorsaTra
 {
@@ -16,7 +16,6 @@ namespace DorsaTra
     /// </summary>
     class cAlicatFlowControler : cInstrument
     {
-        private MovingNormalStatistics  FlowStatistics;
         private SerialPort TheSerialPort;
         private Task TheTask;
         private Action TaskAction;
@@ -125,6 +124,8 @@ namespace DorsaTra
                     disconnect();
                     portIdx = -1;
                     AutoDetectPort = false;
+                    // The task closes the port on its next pass; PortName cannot change while open.
+                    for (int i = 0; i < 100 && TheSerialPort.IsOpen; i++) Thread.Sleep(10);
                     TheSerialPort.PortName = comName;
                     // Reconnects only if the link was up or pending before, so an idle instance
                     // stays idle.
@@ -419,22 +420,19 @@ namespace DorsaTra
                                         {
                                             float f;
 
-                                            // Values are parsed with the current culture after the
-                                            // device's '.' becomes ','.
-                                            data[1] = data[1].Replace('.', ',');
-                                            if (float.TryParse(data[1], out f))
+                                            // Values are parsed with the device's '.' as the
+                                            // decimal mark, whatever the current culture.
+                                            if (float.TryParse(data[1], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                                             {
                                                 absolutePressure = f;
                                             }
 
-                                            data[2] = data[ 2].Replace('.', ',');
-                                            if (float.TryParse(data[2], out f))
+                                            if (float.TryParse(data[2], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                                             {
                                                 temperature = f;
                                             }
 
-                                            data[3] = data[3].Replace('.', ',');
-                                            if (float.TryParse(data[3], out f))
+                                            if (float.TryParse(data[3], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                                             {
                                                 // Flows are scaled by 1000, so a device value of
                                                 // 0.480 is stored as 480. This matches the division
@@ -443,8 +441,7 @@ namespace DorsaTra
                                                 volumetricFlow = f;
                                             }
 
-                                            data[4] = data[4].Replace('.', ',');
-                                            if (float.TryParse(data[4], out f))
+                                            if (float.TryParse(data[4], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                                             {
                                                 f = f * 1000.0f;
                                                 // Mass flow is smoothed. Flow and the max/min track
@@ -464,8 +461,7 @@ namespace DorsaTra
                                                 // Only a parsed mass flow clears the error flag.
                                                 bError = false;
                                             }
-                                            data[5] = data[5].Replace('.', ',');
-                                            if (float.TryParse(data[5], out f))
+                                            if (float.TryParse(data[5], NumberStyles.Float, CultureInfo.InvariantCulture, out f))
                                             {
                                                 f = f * 1000.0f;
                                                 setpoint = f;

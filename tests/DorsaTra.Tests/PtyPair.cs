@@ -32,6 +32,7 @@ namespace DorsaTra.Tests
         public void Dispose()
         {
             try { socat.Kill(); socat.WaitForExit(2000); } catch (Exception) { }
+            try { File.Delete(ProgramPort); File.Delete(DevicePort); } catch (Exception) { }
         }
     }
 }
