@@ -39,5 +39,22 @@ namespace DorsaTra.Tests
 				Assert.Equal(0.02 / 40, props.coefB, 9);            // span 1000 -> 1020
 			}
 		}
+
+		[Fact]
+		public void ModelDecodesValidCodesAndKeepsFieldsOnInvalidOnes()
+		{
+			var model = new cREPiTEXNetModel();
+			Assert.True(model.setModel("REPi-253-21/0056-3"));
+			Assert.Equal(2500.0, model.getRange(), 9);
+			Assert.Equal("56", model.getSpecialCode());
+			Assert.True(model.isTexNET() && model.hasRemoteSensor() && model.hasNegativeRegulation());
+			Assert.False(model.setModel("REPi-253-21/0056"));
+			Assert.False(model.setModel("REPI-100-11/0000-0"));
+			Assert.True(model.isTexNET() && model.isModelValid());
+			Assert.True(model.setModel("REPi-100-92/0000-2"));  // communication 9 is no known type
+			Assert.Equal(1.0, model.getRange(), 9);
+			Assert.False(model.isTexNET() || model.isRemote() || model.hasRemoteSensor());
+			Assert.True(model.hasNegativeRegulation());
+		}
 	}
 }
