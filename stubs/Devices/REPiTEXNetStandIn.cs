@@ -27,6 +27,7 @@ namespace Devices
         public bool Locked;
         public byte[] Configuration = { 1, 0, 0, 0, 0, 1 };          // protocol, float temperature offset, sensors
         public byte[] FeedBleed = new byte[64];
+        public byte[] Autotuning = new byte[31];                     // general parameters, five int transition status values
         public readonly Dictionary<byte, byte[]> CurveInfo = new Dictionary<byte, byte[]>();       // per sensor id: 38 bytes
         public readonly Dictionary<byte, byte[]> ThermalCompensation = new Dictionary<byte, byte[]>(); // per sensor id: 13 bytes
         public readonly Dictionary<byte, List<byte[]>> Curves = new Dictionary<byte, List<byte[]>>(); // per sensor id: 16-byte curves
@@ -80,6 +81,7 @@ namespace Devices
             On('c', p => Configuration);
             On('B', p => { FeedBleed = Copy(p, p.Length); return ack; });
             On('b', p => FeedBleed);
+            On('A', p => { Autotuning = Copy(p, 31); return ack; });
             On('E', p => { CurveInfo[p[0]] = Copy(p, 38); return ack; });
             On('e', p => Get(CurveInfo, p[0], 38));
             On('D', p => { ThermalCompensation[p[0]] = Copy(p, 13); return ack; });

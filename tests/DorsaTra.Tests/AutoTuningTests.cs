@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
+using Devices;
 using DorsaTra.AutoTunning;
 using Xunit;
 
@@ -9,6 +11,58 @@ namespace DorsaTra.Tests
     /// <summary>Auto-tuning: TIC panel, noise meter and valve response meter (ptys 70-79).</summary>
     public class AutoTuningTests
     {
+        static bool WaitFor(Func<bool> condition, int ms = 10000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > ms) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        static cREPiTEXNet Connected(PtyPair pty)
+        {
+            var driver = new cREPiTEXNet();
+            driver.SerialPort = pty.ProgramPort;
+            driver.Connect();
+            Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            return driver;
+        }
+
+        [Fact]
+        public void NoiseMeterTakesThePeakNoiseAndStartsAgainAfterAStop()
+        {
+            using (var pty = new PtyPair(71))
+            using (var device = new REPiTEXNetStandIn())
+            {
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                bool noisy = true;
+                var random = new Random(1);
+                new Thread(() => { while (noisy) { device.SensorOffset = random.Next(21); Thread.Sleep(15); } }).Start();
+                try
+                {
+                    var meter = new cNoiseMeter();
+                    Assert.True(meter.start(driver));
+                    Assert.False(meter.start(driver));
+                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eDONE));
+                    Assert.InRange(meter.NoiseMeter, 1, 20);
+                    Assert.Equal(new[] { 100, 10, 0, 100, 10 }, Enumerable.Range(0, 5).Select(i => BitConverter.ToInt32(device.Autotuning, 11 + 4 * i)));
+                    Assert.Equal(1, device.Autotuning[9]);
+
+                    Assert.True(meter.start(driver));
+                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eCHECKING_NOISE));
+                    Assert.True(meter.stop());
+                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eIDLE));
+                    Assert.True(meter.start(driver));
+                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eDONE));
+                }
+                finally { noisy = false; driver.Disconnect(); }
+            }
+        }
+
         [Fact]
         public void TICPanelPacksTheLeakCurveAndPreparesTheAutoTuner()
         {
