@@ -218,10 +218,10 @@ namespace DorsaTra
         /// </summary>
         private void SetPressure()
         {
+            Error = FlowMeter.getValue();
+
             if (Error > 0 && REPi != null)
             {
-                Error = FlowMeter.getValue();
-
                 Double NewSetpoint = (Setpoint / Error) * SettledPressure;
 
                 SettledPressure += (NewSetpoint - SettledPressure);

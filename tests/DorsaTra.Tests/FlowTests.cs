@@ -73,5 +73,132 @@ namespace DorsaTra.Tests
                 alicat.disconnect();
             }
         }
+
+        [Fact]
+        public void SensirionReadsLiveFlowFromItsStream()
+        {
+            using (var pty = new PtyPair(33))
+            using (var device = new SensirionStandIn())
+            {
+                device.Start(pty.DevicePort, 19200);
+                var sensirion = new cSensirion();
+                sensirion.setSerialPort(pty.ProgramPort);
+                sensirion.init();
+                try
+                {
+                    Assert.True(sensirion.isConnected());
+                    Assert.True(WaitFor(() => Math.Abs(sensirion.getValue() - 2.0) < 1e-6), "flow " + sensirion.getValue());
+                }
+                finally { sensirion.disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void MTDModelCodesAreDecodedAndInvalidOnesRejected()
+        {
+            var model = new MTDModeling.cMTDModel();
+            Assert.True(model.setModel("FT00153/2101B23000"));
+            Assert.Equal(1500.0, model.getRange(), 6);
+            Assert.Equal(20.0, model.getTemperaturaDeStandarizacao());
+            Assert.Equal(MTDModeling.cMTDModeling.eInterfaceComunicacao.eRS232_TEXNET, model.getInterfaceComunicacao());
+
+            Assert.False(model.setModel("FT0015/2101B23000"));
+            Assert.False(MTDModeling.cMTDModel.isModelValid("FT00153-2101B23000"));
+            Assert.Equal(1500.0, model.getRange(), 6);
+        }
+
+        [Fact]
+        public void FlowUnitsConvertAndFormat()
+        {
+            Assert.Equal(120000.0, cFlow.Convert(2, eFlowUnit.eLPM, eFlowUnit.eCCH), 6);
+            Assert.Equal(0.06, new cFlow { Flow = 1, Unit = eFlowUnit.eCCM }.Convert(eFlowUnit.eLPH), 9);
+            Assert.Equal(1000f, cFlowUnit.Convert(1, eFlowUnits.eFUNIT_L_MIN, eFlowUnits.eFUNIT_ML_MIN), 3);
+            Assert.Equal(60f, cFlowUnit.convertFlowUnit(1, eFlowUnits.eFUNIT_CM3_H), 4);
+            Assert.Equal(" 12.500 SL/min", cFlowUnit.GetFlowString(12.5f, eFlowUnits.eFUNIT_L_MIN, 500, true));
+        }
+
+        // A REPi on one pty and a Sensirion meter reading 8 on another; range: 20 at 200 kPa, tolerance 0.2.
+        static cFlowControl StartFlowControl(PtyPair repiPty, REPiStandIn repiDevice, PtyPair meterPty,
+            SensirionStandIn meterDevice, out cREPi repi, out cSensirion meter)
+        {
+            repiDevice.Start(repiPty.DevicePort, 9600);
+            meterDevice.Start(meterPty.DevicePort, 19200);
+            repi = new cREPi();
+            repi.setSerialPort(repiPty.ProgramPort);
+            repi.Init();
+            repi.Connect();
+            meter = new cSensirion();
+            meter.setSerialPort(meterPty.ProgramPort);
+            meter.init();
+            var r = repi;
+            Assert.True(WaitFor(() => r.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            var flowControl = new cFlowControl();
+            flowControl.FlowRanges[0].Flow = 20;
+            flowControl.FlowRanges[0].Pressure = 200000;
+            flowControl.FlowRanges[0].Tolerance = 0.2;
+            flowControl.init(repi, meter, new cDigitalIO());
+            return flowControl;
+        }
+
+        [Fact]
+        public void FlowControlHoldsTheFlowByMovingTheRegulatorSetpoint()
+        {
+            using (var repiPty = new PtyPair(34))
+            using (var meterPty = new PtyPair(35))
+            using (var repiDevice = new REPiStandIn())
+            using (var meterDevice = new SensirionStandIn { Raw = 8 * 1232 })
+            {
+                var flowControl = StartFlowControl(repiPty, repiDevice, meterPty, meterDevice, out var repi, out var meter);
+                try
+                {
+                    flowControl.setFlow(10);
+                    Assert.Equal(0, repiDevice.Setpoint);
+                    flowControl.go();
+                    Assert.True(WaitFor(() => repiDevice.Setpoint == 100 && repiDevice.Running));
+                    Assert.False(flowControl.isStable());
+
+                    // 8 measured for 10 wanted: 100 kPa * 10 / 8.
+                    Assert.True(WaitFor(() => { flowControl.poll(); return repiDevice.Setpoint == 125; }, 8000));
+                    meterDevice.Raw = 10 * 1232;
+                    Assert.True(WaitFor(() => { flowControl.poll(); return flowControl.isStable(); }, 8000));
+                    Assert.Equal(125, repiDevice.Setpoint);
+
+                    flowControl.pause();
+                    Assert.True(WaitFor(() => repiDevice.Paused));
+                    flowControl.stop();
+                    Assert.True(WaitFor(() => !repiDevice.Running));
+                    Assert.True(flowControl.isStable());
+                }
+                finally { repi.Disconnect(); meter.disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void FlowControlSendsNoSetpointForAZeroReading()
+        {
+            using (var repiPty = new PtyPair(36))
+            using (var meterPty = new PtyPair(37))
+            using (var repiDevice = new REPiStandIn())
+            using (var meterDevice = new SensirionStandIn { Raw = 8 * 1232 })
+            {
+                var flowControl = StartFlowControl(repiPty, repiDevice, meterPty, meterDevice, out var repi, out var meter);
+                try
+                {
+                    flowControl.setFlow(10);
+                    flowControl.go();
+                    Assert.True(WaitFor(() => repiDevice.Setpoint == 100 && repi.PressureSensor.SignalStatistics.StableByMaxMinRate
+                        && meter.SignalStatistics.StableByMaxMinRate, 8000));
+                    flowControl.poll();   // out of tolerance at 8: a correction is due
+
+                    meterDevice.Raw = 0;
+                    Thread.Sleep(100);
+                    meter.SignalStatistics.Reset();
+                    Assert.True(WaitFor(() => meter.getValue() == 0));
+                    flowControl.poll();
+                    Assert.Equal(100000f, repi.Setpoint);
+                }
+                finally { repi.Disconnect(); meter.disconnect(); }
+            }
+        }
     }
 }
