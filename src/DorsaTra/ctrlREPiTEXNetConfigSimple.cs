@@ -87,8 +87,8 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Escape reverts the box's last edit; Return suppresses the key and forces validation, so
-        /// the model check runs without leaving the field.
+        /// Escape reverts the box's last edit; Return suppresses the key and runs the model check
+        /// without leaving the field (Mono's ContainerControl.Validate does nothing).
         /// </summary>
         private void edtI2CAddress_KeyDown(object sender, KeyEventArgs e)
         {
@@ -102,7 +102,7 @@ namespace DorsaTra
                 e.Handled = true;
                 e.SuppressKeyPress = true;
                 ((TextBox)sender).SelectAll();
-                base.Validate();
+                this.edtModel_Validating(sender, new CancelEventArgs());
             }
         }
 
@@ -257,7 +257,21 @@ namespace DorsaTra
                 this.edtSerialNumber.DataBindings.Add("Text", this.Configuration, "SerialNumber");
                 this.edtModel.DataBindings.Clear();
                 this.edtModel.DataBindings.Add("Text", this.Configuration, "Model");
+                this.Configuration.PropertyChanged -= this.Configuration_PropertyChanged;
+                this.Configuration.PropertyChanged += this.Configuration_PropertyChanged;
             }
+        }
+
+        /// <summary>
+        /// Mono's Binding does not follow PropertyChanged, so the box bound to the changed
+        /// property is read again here.
+        /// </summary>
+        private void Configuration_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            foreach (Control c in this.panel1.Controls)
+                foreach (Binding b in c.DataBindings)
+                    if (b.BindingMemberInfo.BindingField == e.PropertyName)
+                        b.ReadValue();
         }
 
         private void tableLayoutPanel1_Paint(object sender, PaintEventArgs e)

@@ -85,10 +85,16 @@ namespace DorsaTra
 			// loadParameters must run before this line because it is where CycleTest is created.
 			// Saved setpoints and tests are copied into it there.
 			CycleTest.REPi = REPiTEXNet;
-			CycleBindingSrc = new BindingSource();
-			CycleBindingSrc.DataSource = CycleTest;
-			gridCyclesSetpoints.DataSource = CycleBindingSrc;
-			gridCyclesSetpoints.DataMember = "Setpoints";
+			// Mono's DataGridView fails when the user adds a row to a bound list, so the setpoints
+			// grid is unbound: it is filled from CycleTest.Setpoints here and read back by
+			// readSetpoints. Setpoint values are kept in Pa, as in the list.
+			gridCyclesSetpoints.Columns.Add("Setpoint", "Setpoint");
+			gridCyclesSetpoints.Columns.Add("Seconds", "Seconds");
+			gridCyclesSetpoints.Columns["Setpoint"].ValueType = typeof(double);
+			gridCyclesSetpoints.Columns["Seconds"].ValueType = typeof(int);
+			foreach (cCycleTestSetpoint sp in CycleTest.Setpoints)
+				gridCyclesSetpoints.Rows.Add(sp.Setpoint, sp.Seconds);
+			gridCyclesSetpoints.CellEndEdit += gridCyclesSetpoints_CellEndEdit;
 
 			ResultsBindingSrc = new BindingSource();
 			ResultsBindingSrc.DataSource = CycleTest.Tests;
@@ -96,6 +102,10 @@ namespace DorsaTra
 			// These columns exist only after DataSource is assigned. Hiding them any earlier would
 			// look up a column that does not exist yet.
 			dataGridTests.Columns["isRunning"].Visible = false;
+			// Mono makes the bound columns again when a list is reset or shown, so these two are
+			// hidden again as they come.
+			dataGridTests.ColumnAdded += (s, ev) => ev.Column.Visible &= ev.Column.Name != "isRunning";
+			dataGridSampler.ColumnAdded += (s, ev) => ev.Column.Visible &= ev.Column.Name != "Unit";
 			// Mono's DataGridView takes the columns of a "Samples" DataMember from the list type
 			// instead of its items and throws when the tests list grows, so the samples grid shows
 			// one test's own Samples list (see showSamples).
@@ -218,6 +228,10 @@ namespace DorsaTra
 		private void stripPressUnit_Click(object sender, EventArgs e)
 		{
 			selectUnitsMenu((ePressureUnits)((sender as ToolStripMenuItem).Tag));
+			// The manual capture is redrawn from its samples in the new unit; a running cycle test
+			// keeps its points.
+			if (CycleTest.State != eCycleTestState.eRUNNING)
+				reloadChart();
 		}
 
 		void UpdateUnit()
@@ -227,6 +241,10 @@ namespace DorsaTra
 			UnidPressGraf1.Text = selectedUnitName;
 			UnidPressGraf2.Text = selectedUnitName;
 			gridCyclesSetpoints.Refresh();
+			dataGridSampler.Refresh();
+			// The setpoint box is bound only after the first call, from the constructor.
+			foreach (Binding b in edtREPiTEXNetSetpoint.DataBindings)
+				b.ReadValue();
 		}
 
 		#endregion
@@ -352,9 +370,11 @@ namespace DorsaTra
 		{
 			if (e.KeyCode == Keys.Enter)
 			{
-				// Enter forces validation, which runs the Validated handler and sends the
-				// setpoint. The key is suppressed so the TextBox does not handle the newline.
-				this.Validate();
+				// Enter writes the text through the binding and runs the Validated handler, which
+				// sends the setpoint (Mono's ContainerControl.Validate does nothing). The key is
+				// suppressed so the TextBox does not handle the newline.
+				edtREPiTEXNetSetpoint.DataBindings[0].WriteValue();
+				edtREPiTEXNetSetpoint_Validated(sender, e);
 				e.Handled = e.SuppressKeyPress = true;
 				edtREPiTEXNetSetpoint.SelectAll();
 			}
@@ -694,6 +714,7 @@ namespace DorsaTra
 			Parameters.PressureUnit = REPiTEXNet.LocalSensorProperties.Unit;
 			// Fresh lists are built on every save, and the current setpoints and tests are copied
 			// into them.
+			readSetpoints();
 			Parameters.Setpoints = new LandaTra.SafeBindingList<cCycleTestSetpoint>();
 			CycleTest.Setpoints.CopyTo(Parameters.Setpoints);
 			Parameters.Tests = new LandaTra.SafeBindingList<cSampler>();
@@ -749,21 +770,56 @@ namespace DorsaTra
 				// unseen.
 				lastAddedId = 0;
 				CycleTest.SamplingTime = (int)TimeUnitConverter.convertUnitToMs(Parameters.ChartInterval, ChartTime.Unit);
+				readSetpoints();
 				CycleTest.start();
 				CurrentSampler = CycleTest.Sampler;
 				tabControl1.SelectTab(tabPage2);
 			}
 		}
 
+		/// <summary>
+		/// Copies the rows of gridCyclesSetpoints into CycleTest.Setpoints; an empty cell reads as 0.
+		/// </summary>
+		void readSetpoints()
+		{
+			CycleTest.Setpoints.Clear();
+			foreach (DataGridViewRow r in gridCyclesSetpoints.Rows)
+				if (!r.IsNewRow)
+					CycleTest.Setpoints.Add(new cCycleTestSetpoint(Convert.ToDouble(r.Cells["Setpoint"].Value), Convert.ToInt32(r.Cells["Seconds"].Value)));
+		}
+
 		private void gridCyclesSetpoints_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
 		{
 			if (e.ColumnIndex == gridCyclesSetpoints.Columns["Setpoint"].Index)
-				if (e.Value != null)
+				// Text still being typed is shown as it is (see gridCyclesSetpoints_CellEndEdit).
+				if (e.Value is double)
 				{
 					ConvertEventArgs InnerE = new ConvertEventArgs(e.Value, e.DesiredType);
 					cTEXBindingParser.FormatPaToUnit(sender, InnerE, REPiTEXNet.LocalSensorProperties.Unit);
 					e.Value = InnerE.Value;
 				}
+		}
+
+		/// <summary>
+		/// Mono raises no CellParsing in an unbound grid and stores the typed text only after this
+		/// event, so the text is read once the edit is over: the setpoint in the selected unit to
+		/// Pa, the seconds as a whole number. Text that is not a number empties the cell.
+		/// </summary>
+		private void gridCyclesSetpoints_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+		{
+			DataGridViewCell cell = gridCyclesSetpoints.Rows[e.RowIndex].Cells[e.ColumnIndex];
+			BeginInvoke((Action)(() =>
+			{
+				double value;
+				if (!(cell.Value is string))
+					return;
+				if (!double.TryParse((string)cell.Value, out value))
+					cell.Value = null;
+				else if (cell.ColumnIndex == gridCyclesSetpoints.Columns["Setpoint"].Index)
+					cell.Value = cPressureUnit.Convert(value, REPiTEXNet.LocalSensorProperties.Unit, ePressureUnits.ePUNIT_PA);
+				else
+					cell.Value = (int)value;
+			}));
 		}
 
 		private void gridCyclesSetpoints_CellParsing(object sender, DataGridViewCellParsingEventArgs e)
@@ -804,12 +860,11 @@ namespace DorsaTra
 		}
 
 		/// <summary>
-		/// Lists the samples of one test in dataGridSampler; the Unit column stays hidden.
+		/// Lists the samples of one test in dataGridSampler.
 		/// </summary>
 		void showSamples(cSampler sampler)
 		{
 			dataGridSampler.DataSource = sampler.Samples;
-			dataGridSampler.Columns["Unit"].Visible = false;
 		}
 
 		private void button2_Click(object sender, EventArgs e)
