@@ -32,6 +32,39 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
+        public void ValveResponseMeterFindsTheSmallestFeedAndBleedPulsesAndCanBeStopped()
+        {
+            using (var pty = new PtyPair(70))
+            using (var device = new REPiTEXNetStandIn())
+            {
+                var curve = new byte[38];
+                curve[0] = 1;
+                BitConverter.GetBytes(10000f).CopyTo(curve, 1);
+                device.CurveInfo[1] = curve;
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                // The valve moves the pressure only with feed pulses of 1310 us or more.
+                bool valve = true;
+                new Thread(() => { while (valve) { var fb = new cREPiTEXNetFeedBleed(); fb.FromBytes(device.FeedBleed); device.TimeConstant = fb.minPulseWidth >= 1310 ? 0.2f : 1e6f; Thread.Sleep(5); } }).Start();
+                try
+                {
+                    var meter = new cVQResponseMeter();
+                    Assert.True(meter.start(driver, false));
+                    Assert.False(meter.start(driver, false));
+                    Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eDONE, 40000));
+                    Assert.Equal((ushort)1310, meter.minVQPulseMeasured);
+                    Assert.Equal((ushort)1300, meter.minVQPulseMeasuredBleed);
+                    Assert.True(WaitFor(() => meter.StepLog.Last().Value == "Concluido. Tempo mínimo de válvula de bleed: 1300us"));
+
+                    Assert.True(meter.start(driver, false));
+                    Assert.True(meter.stop());
+                    Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eIDLE && meter.StepLog.Last().Value == "Análise interrompida"));
+                }
+                finally { valve = false; driver.Disconnect(); }
+            }
+        }
+
+        [Fact]
         public void NoiseMeterTakesThePeakNoiseAndStartsAgainAfterAStop()
         {
             using (var pty = new PtyPair(71))
