@@ -323,6 +323,9 @@ namespace DorsaTra
                         {
                             bool wasConnected = ConnectionStatus != eConnectionStatus.eDISCONNECTED;
                             Disconnect();
+                            // Waits until the task has taken the disconnect, so Connect below
+                            // reopens on the new port instead of being merged with it.
+                            while (CommRequest == eCommRequest.eDISCONECT) System.Threading.Thread.Sleep(10);
 
                             portIdx = -1;
                             AutoDetectPort = false;
@@ -390,6 +393,16 @@ namespace DorsaTra
                     ConnectionStatus = eConnectionStatus.eDISCONNECTED;
                 }
             }
+        }
+
+        public override bool isConnected()
+        {
+            return !bError;
+        }
+
+        public override bool Error()
+        {
+            return bError;
         }
 
         public override bool isActive()
