@@ -84,9 +84,7 @@ namespace DorsaTra
                 {
                     REPiTEXNetToAdjust.REPiTEXNet.LocalSensorProperties.TemperatureCoef = Configuration.LocalSensorProperties.TemperatureCoef;
                     REPiTEXNetToAdjust.REPiTEXNet.LocalSensorProperties.PositiveRange = Configuration.LocalSensorProperties.PositiveRange;
-                    // Only the local negative range is negated; the remote one is copied with its
-                    // sign unchanged.
-                    REPiTEXNetToAdjust.REPiTEXNet.LocalSensorProperties.NegativeRange = -Configuration.LocalSensorProperties.NegativeRange;
+                    REPiTEXNetToAdjust.REPiTEXNet.LocalSensorProperties.NegativeRange = Configuration.LocalSensorProperties.NegativeRange;
                 }
                 if ((SensorIDToAdjust & cREPiTEXNetConstants.RemoteSensorID) != 0)
                 {
@@ -391,12 +389,15 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Saves each unit still free of error, clears the calibration and approval flags for the
-        /// adjusted direction, sends coefficients, then makes the outputs safe.
+        /// Sends coefficients, saves each unit still free of error, clears the calibration and
+        /// approval flags for the adjusted direction, then makes the outputs safe.
         /// </summary>
         private void Finish()
         {
             bool OK = false;
+            // Runs before the flags are set from the status, so a unit whose fit or write fails
+            // ends in error with its AdjustOK flag false.
+            SendAdjusts();
             foreach (cREPiTEXNetToAdjust RepiTEXNetToAdjust in REPiTEXNetToAdjust)
             {
                 if (RepiTEXNetToAdjust.AdjustStatus != ePressureAdjustStatus.eERROR)
@@ -420,9 +421,6 @@ namespace DorsaTra
                 RepiTEXNetToAdjust.REPiTEXNet.Approved = false;
             }
 
-            // Runs after the flags are set from the current status, so a unit that fails here
-            // keeps its AdjustOK flag true.
-            SendAdjusts();
             if (OK)
             {
                 AdjustStep = ePressureAdjustStep.eDONE;
@@ -443,7 +441,8 @@ namespace DorsaTra
 
         /// <summary>
         /// Computes coefficients for each selected sensor from its recorded points; a unit is sent
-        /// and saved only if every calculation succeeds, or else it is marked as error.
+        /// only if every calculation succeeds and saved only if the write succeeds too, or else it
+        /// is marked as error.
         /// </summary>
         public void SendAdjusts()
         {
@@ -464,9 +463,8 @@ namespace DorsaTra
                             REPiTEXNetToAdjust.REPiTEXNet.RemoteSensorProperties);
                         REPiTEXNetToAdjust.REPiTEXNet.RemoteSensorProperties.TemperatureCoef = Configuration.RemoteSensorProperties.TemperatureCoef;
                     }
-                    if (ok)
+                    if (ok && REPiTEXNetToAdjust.SendCoefs())
                     {
-                        REPiTEXNetToAdjust.SendCoefs();
                         REPiTEXNetToAdjust.Save();
                     }
                     else

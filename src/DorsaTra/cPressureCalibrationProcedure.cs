@@ -425,9 +425,10 @@ namespace DorsaTra
                 RTC.REPiTEXNet.SensorRemote.SignalStatistics.RateToConsiderStable = CalibrationPoints[CalibrationIdx].RateToConsiderStable;
                 RTC.REPiTEXNet.SensorRemote.SignalStatistics.TimeToConsiderStable = CalibrationPoints[CalibrationIdx].TimeToConsiderStable;
 
-                // Marks the selected sensors as still waiting for a reading at this point.
-                // WaitStab leaves this step only when none is pending.
-                RTC.SetSensorPending(SensorIDToCalibrate);
+                // Marks the selected sensors the point enables as still waiting for a reading at
+                // this point. WaitStab leaves this step only when none is pending.
+                RTC.SetSensorPending(SensorIDToCalibrate &
+                    ((CalibrationPoints[CalibrationIdx].LocalSensor ? cREPiTEXNetConstants.LocalSensorID : 0) | (CalibrationPoints[CalibrationIdx].RemoteSensor ? cREPiTEXNetConstants.RemoteSensorID : 0)));
 
                 RTC.REPiTEXNet.Sensor.ResetStatistics();
                 RTC.REPiTEXNet.SensorRemote.ResetStatistics();
