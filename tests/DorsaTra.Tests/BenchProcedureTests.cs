@@ -1,0 +1,140 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Devices;
+using Xunit;
+
+namespace DorsaTra.Tests
+{
+    /// <summary>
+    /// Bench adjust and calibration procedures (issue 7) against the stand-ins on ptys 80-89: a REPi
+    /// stand-in is the bench regulator, REPiTEXNet stand-ins are the units, whose pressure follows
+    /// the bench; the caller feeds the reference sensor with the bench pressure.
+    /// </summary>
+    public class BenchProcedureTests
+    {
+        /// <summary>Unit on the bench: reads the bench pressure, counts saves, can refuse one opcode.</summary>
+        class BenchUnit : REPiTEXNetStandIn
+        {
+            public Func<float> BenchPressure = () => 0;
+            public int Saves;
+            public BenchUnit(char refused = '\0')
+            {
+                On('S', p => { Saves++; return new byte[0]; });
+                if (refused != '\0') On(refused, p => null);
+            }
+            protected override void OnTick() { Pressure = BenchPressure(); }
+        }
+
+        static bool WaitFor(Func<bool> condition, int ms = 10000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > ms) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        static cREPiTEXNet Connect(PtyPair pty, BenchUnit device)
+        {
+            device.Start(pty.DevicePort);
+            var unit = new cREPiTEXNet { SerialPort = pty.ProgramPort };
+            unit.Connect();
+            Assert.True(WaitFor(() => unit.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            return unit;
+        }
+
+        /// <summary>Regulator on pty 80 with a short stability time, as the caller configures it.</summary>
+        static cREPi Regulator(PtyPair pty, REPiStandIn device)
+        {
+            device.Start(pty.DevicePort, 9600);
+            var repi = new cREPi();
+            repi.PressureSensor.SignalStatistics.TimeToConsiderStable = 100;
+            repi.setSerialPort(pty.ProgramPort);
+            repi.Init();
+            repi.Connect();
+            Assert.True(WaitFor(() => repi.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            return repi;
+        }
+
+        /// <summary>The caller's loop: feeds the reference and polls until the run ends.</summary>
+        static void Run(Func<bool> running, Action poll, cPressureSensor reference, REPiStandIn bench, int ms = 60000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (running() && clock.ElapsedMilliseconds < ms)
+            {
+                reference.ProcessPressure((float)(bench.Pressure * 1000));
+                poll();
+                Thread.Sleep(20);
+            }
+        }
+
+        static float CurveFloat(BenchUnit device, int sensor, int curve, int field)
+        {
+            return BitConverter.ToSingle(device.Curves[(byte)sensor][curve], 4 * field);
+        }
+
+        [Fact]
+        public void AdjustFitsAndWritesEachUnitAndReportsAFailedWrite()
+        {
+            using (var ptyBench = new PtyPair(80))
+            using (var ptyA = new PtyPair(81))
+            using (var ptyB = new PtyPair(82))
+            using (var bench = new REPiStandIn())
+            using (var deviceA = new BenchUnit())
+            using (var deviceB = new BenchUnit('E') { SerialNumber = "TX000000002" })
+            {
+                deviceA.BenchPressure = deviceB.BenchPressure = () => (float)(bench.Pressure * 1000);
+                var repi = Regulator(ptyBench, bench);
+                var unitA = Connect(ptyA, deviceA);
+                var unitB = Connect(ptyB, deviceB);
+                try
+                {
+                    var proc = new cPressureAdjustProcedure
+                    {
+                        DigitalOutput = new cDigitalIO(),
+                        PressureRegulator = repi,
+                        ReferenceSensor = new cPressureSensor(),
+                        Configuration = new cREPiTEXNetProperties { Model = "REPi-605-20/0000-3" },
+                    };
+                    proc.Configuration.LocalSensorProperties.PositiveRange = 600000;
+                    proc.Configuration.LocalSensorProperties.NegativeRange = -60000;
+                    proc.Add(unitA);
+                    proc.Add(unitB);
+                    int finished = 0;
+                    proc.OnFinish += (s, e) => finished++;
+
+                    proc.Start(ePressureAdjustDirection.eBIDIRECTIONAL, cREPiTEXNetConstants.LocalSensorID);
+                    Run(proc.IsRunning, proc.Poll, proc.ReferenceSensor, bench);
+
+                    Assert.Equal(1, finished);
+                    Assert.Equal(ePressureAdjustStep.eDONE, proc.AdjustStep);
+                    var adjA = proc.REPiTEXNetToAdjust[0];
+                    Assert.Equal(ePressureAdjustStatus.eDONE, adjA.AdjustStatus);
+                    Assert.Equal(new float[] { 0, 100000, 200000, 300000, 400000, 500000 },
+                        adjA.LocalSensorAdjustedPoints.Select(p => p.ReferencePressure).ToArray());
+                    Assert.True(unitA.PositiveAdjustOK && unitA.NegativeAdjustOK && !unitA.Approved);
+                    // Written to the unit: 4 quadratic parts of raw (10 counts/Pa above the zero raw)
+                    // to Pa, the curve info with the configured (negative) negative range, then saved.
+                    Assert.Equal(4, deviceA.Curves[1].Count);
+                    for (int i = 0; i < 4; i++)
+                        Assert.Equal(0.1f, CurveFloat(deviceA, 1, i, 1), 4);
+                    Assert.Equal(-60000f, BitConverter.ToSingle(deviceA.CurveInfo[1], 5));
+                    Assert.Equal(100125, BitConverter.ToInt32(deviceA.CurveInfo[1], 21));
+                    Assert.Equal(4, deviceA.CurveInfo[1][37]);
+                    Assert.True(deviceA.Saves >= 1);
+                    Assert.Equal("REPi-605-20/0000-3", deviceA.Model);
+                    // Unit B refused the curve info: reported as an error, its adjust flags false.
+                    Assert.Equal(ePressureAdjustStatus.eERROR, proc.REPiTEXNetToAdjust[1].AdjustStatus);
+                    Assert.False(unitB.PositiveAdjustOK || unitB.NegativeAdjustOK);
+                    Assert.Equal(0, proc.DigitalOutput.Output);
+                }
+                finally { unitA.Disconnect(); unitB.Disconnect(); repi.Disconnect(); }
+            }
+        }
+    }
+}
