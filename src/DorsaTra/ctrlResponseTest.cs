@@ -34,7 +34,6 @@ namespace DorsaTra
             ConfigParameters = new cDorsaTraParameters();
             ConfigParameters.PropertyChanged+= new System.ComponentModel.PropertyChangedEventHandler(ConfigParameters_PropertyChanged);
             ResponseTest = new cREPiResponseTest();
-            gridResponseParam.DataSource = ResponseTest.TestParameters;
             gridResponseResult.DataSource = ResponseTest.TestResults;
             timer1.Enabled = true;
 
@@ -44,6 +43,8 @@ namespace DorsaTra
             ResponseTest.TestParameters.Add(new cREPiResponseTestParameters(150000, 2000, 2000, 1000));
             ResponseTest.TestParameters.Add(new cREPiResponseTestParameters(200000, 2000, 2000, 1000));
             ResponseTest.TestParameters.Add(new cREPiResponseTestParameters(250000, 2000, 2000, 1000));
+            // Bound after seeding: Mono's grid throws when a row is added to an empty list it shows.
+            gridResponseParam.DataSource = ResponseTest.TestParameters;
         }
         private void timer1_Tick(object sender, EventArgs e)
         {
@@ -136,7 +137,7 @@ namespace DorsaTra
                 DataGridView grid = sender as DataGridView;
 
                 // Format time unit as miliseconds and seconds
-                if (grid.Columns[e.ColumnIndex].Name == "stabTime" || grid.Columns[e.ColumnIndex].Name == "regulationTime" || grid.Columns[e.ColumnIndex].Name == "maxTime")
+                if (grid.Columns[e.ColumnIndex].DataPropertyName == "stabTime" || grid.Columns[e.ColumnIndex].DataPropertyName == "regulationTime" || grid.Columns[e.ColumnIndex].DataPropertyName == "maxTime")
                 {
                     // Convert miliseconds to seconds with 3 decimals
 
@@ -162,7 +163,7 @@ namespace DorsaTra
                         }
                     }
                 }
-                if (grid.Columns[e.ColumnIndex].Name == "testPressure" || grid.Columns[e.ColumnIndex].Name == "tolerance" || grid.Columns[e.ColumnIndex].Name == "maxOvershoot" || grid.Columns[e.ColumnIndex].Name == "finalPressure" || grid.Columns[e.ColumnIndex].Name == "peakPressure")
+                if (grid.Columns[e.ColumnIndex].DataPropertyName == "testPressure" || grid.Columns[e.ColumnIndex].DataPropertyName == "tolerance" || grid.Columns[e.ColumnIndex].DataPropertyName == "maxOvershoot" || grid.Columns[e.ColumnIndex].DataPropertyName == "finalPressure" || grid.Columns[e.ColumnIndex].DataPropertyName == "peakPressure")
                 {
                     try
                     {
@@ -194,7 +195,7 @@ namespace DorsaTra
                 try
                 {
                     // Format time unit as miliseconds and seconds
-                    if (grid.Columns[e.ColumnIndex].Name == "stabTime" || grid.Columns[e.ColumnIndex].Name == "regulationTime" || grid.Columns[e.ColumnIndex].Name == "maxTime")
+                    if (grid.Columns[e.ColumnIndex].DataPropertyName == "stabTime" || grid.Columns[e.ColumnIndex].DataPropertyName == "regulationTime" || grid.Columns[e.ColumnIndex].DataPropertyName == "maxTime")
                     {
                         // Convert seconds with 3 decimals to miliseconds 
                         double value;
@@ -211,7 +212,7 @@ namespace DorsaTra
 
                     }
 
-                    if (grid.Columns[e.ColumnIndex].Name == "testPressure" || grid.Columns[e.ColumnIndex].Name == "tolerance" || grid.Columns[e.ColumnIndex].Name == "maxOvershoot" || grid.Columns[e.ColumnIndex].Name == "finalPressure" || grid.Columns[e.ColumnIndex].Name == "peakPressure")
+                    if (grid.Columns[e.ColumnIndex].DataPropertyName == "testPressure" || grid.Columns[e.ColumnIndex].DataPropertyName == "tolerance" || grid.Columns[e.ColumnIndex].DataPropertyName == "maxOvershoot" || grid.Columns[e.ColumnIndex].DataPropertyName == "finalPressure" || grid.Columns[e.ColumnIndex].DataPropertyName == "peakPressure")
                     {
                         double value;
                         if (e.DesiredType == typeof(double) && double.TryParse((String)e.Value, out value))
@@ -304,6 +305,7 @@ namespace DorsaTra
             // gridResponseResult
             // 
             resources.ApplyResources(this.gridResponseResult, "gridResponseResult");
+            this.gridResponseResult.AllowUserToAddRows = false;
             this.gridResponseResult.AllowUserToDeleteRows = false;
             this.gridResponseResult.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.gridResponseResult.Name = "gridResponseResult";

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Devices;
+using Xunit;
+
+namespace DorsaTra.Tests
+{
+    public class ResponseLeakTests
+    {
+        static bool Pump(Func<bool> condition, int ms)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > ms) return false;
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return true;
+        }
+
+        static cREPi ConnectedREPi(PtyPair pty)
+        {
+            var repi = new cREPi();
+            repi.setSerialPort(pty.ProgramPort);
+            repi.Init();
+            repi.Connect();
+            Assert.True(Pump(() => repi.ConnectionStatus == eConnectionStatus.eCONNECTED, 8000));
+            return repi;
+        }
+
+        // Mono names generated columns after their DisplayName, so cells are found by property.
+        static DataGridViewCell Cell(DataGridView grid, int row, string property) =>
+            grid.Rows[row].Cells[grid.Columns.Cast<DataGridViewColumn>().Single(c => c.DataPropertyName == property).Index];
+
+        static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+
+        [Fact]
+        public void ResponseTestInItsControlPassesAStepFailsASlowOneAndShowsBar()
+        {
+            using (var pty = new PtyPair(60))
+            using (var device = new REPiStandIn())
+            using (var form = new Form { ClientSize = new Size(640, 360) })
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = ConnectedREPi(pty);
+                try
+                {
+                    var ctrl = new ctrlResponseTest { Dock = DockStyle.Fill };
+                    form.Controls.Add(ctrl);
+                    form.Show();
+                    ctrl.setConfiguration(new cDorsaTraParameters { PressureUnit = ePressureUnits.ePUNIT_BAR });
+                    var test = ctrl.ResponseTest;
+                    test.setRegulator(repi);
+                    var steps = Find<DataGridView>(ctrl, "gridResponseParam");
+                    Assert.True(Pump(() => steps.Rows.Count >= 4, 1000));
+                    // Mono's grid never raises CellParsing, so steps are set here rather than typed in bar.
+                    test.TestParameters[1].testPressure = 300000;
+                    test.TestParameters[1].maxTime = 300;
+                    test.TestParameters.RemoveAt(3);
+                    test.TestParameters.RemoveAt(2);
+
+                    test.start();
+                    // The control's own timer polls the test.
+                    Assert.True(Pump(() => !test.testIsRunning(), 30000));
+                    test.stop();
+                    Assert.Equal(eResponsetestState.eREPROVED, test.ResponsetestState);
+                    Assert.Equal(2, test.TestResults.Count);
+                    // 0 -> 100 kPa at 250 kPa/s: in band (> 99 kPa) after ~0.4 s, within 2 s.
+                    Assert.InRange(test.TestResults[0].regulationTime, 200, 2000);
+                    Assert.InRange(test.TestResults[0].peakPressure, 99000f, 102000f);
+                    // 100 -> 300 kPa takes ~0.8 s, over the 0.3 s limit.
+                    Assert.InRange(test.TestResults[1].regulationTime, 400, 2000);
+                    Assert.True(Pump(() => !device.Running, 2000));
+
+                    Pump(() => false, 100);
+                    var status = Find<Label>(ctrl, "lblStatus");
+                    Assert.Equal("REPROVADO", status.Text);
+                    Assert.Equal(Color.Red.ToArgb(), status.BackColor.ToArgb());
+                    var results = Find<DataGridView>(ctrl, "gridResponseResult");
+                    Assert.Equal("3.000 bar", Cell(results, 1, "testPressure").FormattedValue.ToString().Trim());
+                    Assert.Equal("0.300 s", Cell(results, 1, "maxTime").FormattedValue.ToString());
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
+    }
+}
