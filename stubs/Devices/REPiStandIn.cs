@@ -2,7 +2,7 @@
 // real instrument. Lines end with CR/LF; pressures are in kPa. Answers, as the driver reads them:
 //   c -> r=<range>, n=<serial>, OK      l -> l=<pressure>
 //   p=<setpoint> / G (run) / g (pause) / s (stop) -> OK      anything else -> ERRO!
-// While running the pressure moves toward the setpoint, paused it holds, stopped it returns to zero.
+// While running the pressure moves toward the setpoint, paused it holds (less Leak), stopped it returns to zero.
 using System;
 using System.Globalization;
 using System.Text;
@@ -17,6 +17,7 @@ namespace Devices
         public double Setpoint;   // kPa
         public bool Running;
         public bool Paused;
+        public double Leak;       // kPa lost per tick while paused (negative: gained), for leak tests
 
         readonly StringBuilder line = new StringBuilder();
 
@@ -48,6 +49,7 @@ namespace Devices
         {
             double target = Running ? Setpoint : 0;
             if (!Paused) Pressure += Math.Max(-5, Math.Min(5, target - Pressure));
+            else Pressure -= Leak;
         }
     }
 }

@@ -89,5 +89,32 @@ namespace DorsaTra.Tests
                 finally { repi.Disconnect(); }
             }
         }
+
+        [Fact]
+        public void LeakTestApprovesATightHoldAndRejectsABleed()
+        {
+            using (var pty = new PtyPair(61))
+            using (var device = new REPiStandIn())
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = ConnectedREPi(pty);
+                try
+                {
+                    var test = new cREPiLeakTest();
+                    test.setRegulator(repi);
+                    test.TestParameters = new cREPiLeakTestParameters { testPressure = 100000, fillTime = 1000, stabTime = 300, measureTime = 1000, tolerance = 1000 };
+                    test.start();
+                    Assert.True(Pump(() => !test.testIsRunning(), 6000));
+                    Assert.Equal(eLeaktestState.eAPPROVED, test.LeaktestState);
+                    Assert.True(Pump(() => !device.Running, 2000));
+
+                    device.Leak = 0.1;   // 5 kPa/s while paused
+                    test.start();
+                    Assert.True(Pump(() => !test.testIsRunning(), 6000));
+                    Assert.Equal(eLeaktestState.eREPROVED_LEAK_BLEED, test.LeaktestState);
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
     }
 }
