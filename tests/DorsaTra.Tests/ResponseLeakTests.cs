@@ -116,5 +116,30 @@ namespace DorsaTra.Tests
                 finally { repi.Disconnect(); }
             }
         }
+
+        [Fact]
+        public void StabilityEditorBindsDeltaRateAndTimeAndLabelsThemInTheUnit()
+        {
+            using (var form = new Form())
+            {
+                var ctrl = new ctrlStabilityConfig();
+                form.Controls.Add(ctrl);
+                form.Show();
+                var signal = new cSignalParameters { DeltaToConsiderStable = 0.5, RateToConsiderStable = 0.25, TimeToConsiderStable = 3000 };
+                ctrl.SignalParameters = signal;
+                ctrl.Unit = "bar";
+                Assert.Equal("Delta [bar]:", Find<Label>(ctrl, "lblDelta").Text);
+                Assert.Equal("Taxa [bar/s]:", Find<Label>(ctrl, "lblRate").Text);
+                var delta = Find<TextBox>(ctrl, "edtDelta");
+                Assert.Equal(0.5.ToString(), delta.Text);
+                Assert.Equal(0.25.ToString(), Find<TextBox>(ctrl, "edtRate").Text);
+                delta.Text = 2.5.ToString();
+                delta.DataBindings[0].WriteValue();
+                Assert.Equal(2.5, signal.DeltaToConsiderStable);
+                // A new object is bound in place of the old one.
+                ctrl.SignalParameters = new cSignalParameters { TimeToConsiderStable = 500 };
+                Assert.Equal("500", Find<TextBox>(ctrl, "edtTime").Text);
+            }
+        }
     }
 }
