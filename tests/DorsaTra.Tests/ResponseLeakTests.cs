@@ -141,5 +141,36 @@ namespace DorsaTra.Tests
                 Assert.Equal("500", Find<TextBox>(ctrl, "edtTime").Text);
             }
         }
+
+        [Fact]
+        public void SetupFileSavesAndLoadsParametersPointListsAndTestLists()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "dorsatra-tests10" + cDorsaTraSetup.DefaultExtension);
+            var setup = new cDorsaTraSetup();
+            setup.DorsaTraParameters.PressureUnit = ePressureUnits.ePUNIT_BAR;
+            setup.REPiTEXNetProperties.SerialNumber = "TX42";
+            setup.AdjustPoints.Add(new cPressurePoint(200000, true, false, 3, 1, 500, 50, 2000));
+            setup.CalibrationPoints.Add(new cCalibrationPressurePoint(400000, false, true, 1, 0, 500, 50, 2000, 0.25f));
+            setup.LocalSensorAdjustedPoints.Add(new cPressureAdjustedPoint(200000, 199000, 200100, 31000, 24, 0));
+            setup.REPiLeaktestParameters.testPressure = 123000;
+            setup.ResponseTestParamters.Add(new cREPiResponseTestParameters(150000, 2500, 1500, 500));
+            setup.ResponseTestResults.Add(new cREPiResponseTestResult { peakPressure = 151000, regulationTime = 800 });
+            try
+            {
+                setup.Save(path);
+                var loaded = new cDorsaTraSetup();
+                loaded.Load(path);
+                Assert.Equal(ePressureUnits.ePUNIT_BAR, loaded.DorsaTraParameters.PressureUnit);
+                Assert.Equal("TX42", loaded.REPiTEXNetProperties.SerialNumber);
+                Assert.Equal(200000f, loaded.AdjustPoints.Single().PressureSetpoint);
+                Assert.Equal((byte)3, loaded.AdjustPoints[0].Outputs);
+                Assert.True(loaded.CalibrationPoints.Single().RemoteSensor);
+                Assert.Equal(31000f, loaded.LocalSensorAdjustedPoints.Single().RawRead);
+                Assert.Equal(123000f, loaded.REPiLeaktestParameters.testPressure);
+                Assert.Equal(2500, loaded.ResponseTestParamters.Single().maxTime);
+                Assert.Equal(800, loaded.ResponseTestResults.Single().regulationTime);
+            }
+            finally { File.Delete(path); }
+        }
     }
 }
