@@ -117,6 +117,7 @@ namespace DorsaTra
 
         public override void Zero()
         {
+            REPiTexNet.regulatorZero();
         }
 
         public override void Pause()

@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.Threading;
+using Devices;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -7,6 +10,17 @@ namespace DorsaTra.Tests
 {
 	public class REPiTEXNetDataTests
 	{
+		static bool WaitFor(Func<bool> condition, int ms = 10000)
+		{
+			var clock = Stopwatch.StartNew();
+			while (!condition())
+			{
+				if (clock.ElapsedMilliseconds > ms) return false;
+				Thread.Sleep(20);
+			}
+			return true;
+		}
+
 		static void Click(Control root, string name) => ((Button)root.Controls.Find(name, true).Single()).PerformClick();
 
 		[Fact]
@@ -55,6 +69,32 @@ namespace DorsaTra.Tests
 			Assert.Equal(1.0, model.getRange(), 9);
 			Assert.False(model.isTexNET() || model.isRemote() || model.hasRemoteSensor());
 			Assert.True(model.hasNegativeRegulation());
+		}
+
+		[Fact]
+		public void AdapterForwardsConnectSetpointGoPauseStopAndZero()
+		{
+			using (var pty = new PtyPair(50))
+			using (var device = new REPiTEXNetStandIn())
+			{
+				device.Start(pty.DevicePort);
+				var driver = new cREPiTEXNet();
+				var regulator = new cREPiTexNetAdapter(driver);
+				regulator.setSerialPort(pty.ProgramPort);
+				regulator.Connect();
+				Assert.True(WaitFor(() => regulator.ConnectionStatus == eConnectionStatus.eCONNECTED));
+				regulator.Setpoint = 1000f;
+				Assert.Equal(1000f, device.Setpoint);
+				regulator.Go();
+				Assert.Equal(REPiTEXNetStandIn.eState.Running, device.State);
+				regulator.Pause();
+				Assert.Equal(REPiTEXNetStandIn.eState.Paused, device.State);
+				regulator.Stop();
+				Assert.True(WaitFor(() => Math.Abs(regulator.PressureSensor.UnfilteredPressure - device.SensorOffset) < 1f));
+				regulator.Zero();
+				Assert.True(WaitFor(() => Math.Abs(regulator.PressureSensor.UnfilteredPressure) < 0.5f));
+				regulator.Disconnect();
+			}
 		}
 	}
 }
