@@ -134,19 +134,20 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Copies every property of cREPiTEXNetProperties onto this object. This only works if this
-        /// class exposes each of those properties by name with a compatible type; otherwise
-        /// SetValue throws. The constructor skips this(), so PressureUnit keeps the value copied
-        /// from Source.
+        /// Copies the properties that cREPiTEXNetProperties shares with this class (same name and
+        /// type); the others keep their defaults.
         /// </summary>
-        public cDorsaTraParameters(cREPiTEXNetProperties Source) 
+        public cDorsaTraParameters(cREPiTEXNetProperties Source) : this()
         {
             Owner = null;
             //instala todos os parametros que forem comuns
             PropertyDescriptorCollection collection = TypeDescriptor.GetProperties(typeof(cREPiTEXNetProperties));
+            PropertyDescriptorCollection own = TypeDescriptor.GetProperties(typeof(cDorsaTraParameters));
             for (int idx = 0; idx < collection.Count; idx++)
             {
-                collection[idx].SetValue(this, collection[idx].GetValue(Source));
+                PropertyDescriptor target = own.Find(collection[idx].Name, false);
+                if (target != null && target.PropertyType == collection[idx].PropertyType)
+                    target.SetValue(this, collection[idx].GetValue(Source));
             }
         }
 

@@ -724,6 +724,7 @@ namespace DorsaTra
 		/// </summary>
 		/// <param name="Source"></param>
 		public cREPiTEXNetProperties(cREPiTEXNetProperties Source)
+			: this()
 		{
 			Owner = null;
 			PropertyDescriptorCollection props = TypeDescriptor.GetProperties(typeof(cREPiTEXNetProperties));

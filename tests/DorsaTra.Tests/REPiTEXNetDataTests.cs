@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Devices;
 using System.Linq;
@@ -95,6 +96,36 @@ namespace DorsaTra.Tests
 				Assert.True(WaitFor(() => Math.Abs(regulator.PressureSensor.UnfilteredPressure) < 0.5f));
 				regulator.Disconnect();
 			}
+		}
+
+		[Fact]
+		public void DataFileSavesWithNumberedBackupsAndLoadsKeepingTheDeviceIdentity()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "repidt" + Guid.NewGuid().ToString("N"));
+			var data = new cREPiTEXNetData { DataDirectory = dir };
+			var adjust = new cPressureAdjustProcedure();
+			var calibration = new cPressureCalibrationProcedure();
+			var saved = new cREPiTEXNet { SerialNumber = "SN1", Model = "REPi-253-21/0000-3", PositiveAdjustOK = true };
+			saved.LocalSensorProperties.ThermalCompensationProperties.coefA = 2.5;
+			var toAdjust = new cREPiTEXNetToAdjust(saved);
+			toAdjust.LocalSensorAdjustedPoints.Add(new cPressureAdjustedPoint(100, 100, 100, 5000, 25, 1));
+			adjust.REPiTEXNetToAdjust.Add(toAdjust);
+			try
+			{
+				data.save(saved, "SN1", adjust, calibration);
+				data.save(saved, "SN1.xml");
+				Assert.True(File.Exists(Path.Combine(dir, "SN1.repidt")) && File.Exists(Path.Combine(dir, "SN1_000.repidt")));
+				Assert.Equal(ePressureUnits.ePUNIT_KPA, new cDorsaTraParameters(saved).PressureUnit);
+
+				var loaded = new cREPiTEXNet { SerialNumber = "SN1", Model = "REPi-100-21/0000-0" };
+				var adjust2 = new cPressureAdjustProcedure();
+				data.load(loaded, "SN1", adjust2, new cPressureCalibrationProcedure());
+				Assert.True(loaded.PositiveAdjustOK);
+				Assert.Equal(2.5, loaded.LocalSensorProperties.ThermalCompensationProperties.coefA);
+				Assert.Equal("REPi-100-21/0000-0", loaded.Model);
+				Assert.Equal(5000f, adjust2.REPiTEXNetToAdjust.Single(a => a.REPiTEXNet == loaded).LocalSensorAdjustedPoints.Single().RawRead);
+			}
+			finally { Directory.Delete(dir, true); }
 		}
 	}
 }
