@@ -528,7 +528,7 @@ namespace DorsaTra
                             {
                                 if ((Opcode == cMTDOpcodes.OPC_READ_RAW) && (ResponseLength >= 8))
                                 {
-                                    float notFilteredRaw = BitConverter.ToSingle(Response, 0);
+                                    notFilteredRaw = BitConverter.ToSingle(Response, 0);
 
                                     RawStatistics.Add(notFilteredRaw);
 

@@ -200,5 +200,77 @@ namespace DorsaTra.Tests
                 finally { repi.Disconnect(); meter.disconnect(); }
             }
         }
+
+        [Fact]
+        public void MTDConnectsReadsAndKeepsWhatIsWritten()
+        {
+            using (var pty = new PtyPair(38))
+            using (var device = new MTDStandIn())
+            {
+                device.Start(pty.DevicePort);
+                var mtd = new cMTD();
+                // ~cMTD spins until its task completes, which never happens at Mono's exit: the test host would hang.
+                GC.SuppressFinalize(mtd);
+                mtd.setSerialPort(pty.ProgramPort);
+                mtd.init();
+                try
+                {
+                    Assert.True(WaitFor(() => !mtd.Error() && mtd.getValue() == 12.5 && mtd.getRaw() == 34567), "flow " + mtd.getValue());
+                    Assert.Equal(23.5f, mtd.temperature);
+                    Assert.Equal(34567f, mtd.notFilteredRaw);
+
+                    Assert.True(mtd.SetCoeficients(-20, 21.5f, new[] { 1.5f, -0.25f, 3e-4f }, false));
+                    Assert.True(mtd.getCoeficients(out int zero, out float temperature, out float[] coefs, false));
+                    Assert.Equal(new object[] { -20, 21.5f }, new object[] { zero, temperature });
+                    Assert.Equal(new[] { 1.5f, -0.25f, 3e-4f }, coefs);
+
+                    Assert.True(mtd.SetCurveConfig(100, -50, cMTD.eCurveType.eINTERPOLATION_QUADRATIC, 0.5f, 2, 1.1f, 0.9f, 7, 1.25f, 2));
+                    Assert.True(mtd.getCurveConfig(out float pr, out float nr, out cMTD.eCurveType type, out float tc, out float z,
+                        out float pf, out float nf, out uint flags, out float sf, out byte parts));
+                    Assert.Equal(new object[] { 100f, -50f, cMTD.eCurveType.eINTERPOLATION_QUADRATIC, 0.5f, 2f, 1.1f, 0.9f, 7u, 1.25f, (byte)2 },
+                        new object[] { pr, nr, type, tc, z, pf, nf, flags, sf, parts });
+
+                    var linear = new LinearInterpolation.cLinearPart[25];
+                    for (int k = 0; k < linear.Length; k++) linear[k] = new LinearInterpolation.cLinearPart(k, 0.5, 10 * k);
+                    Assert.True(mtd.setInterpolation(linear));
+                    Assert.True(mtd.getInterpolation(out LinearInterpolation.cLinearPart[] linearBack));
+                    Assert.Equal(25, linearBack.Length);
+                    Assert.Equal(new[] { 24.0, 0.5, 240 }, new[] { linearBack[24].A, linearBack[24].B, linearBack[24].Begin });
+
+                    Assert.True(mtd.setInterpolation(new[] { new QuadraticInterpolation.cQuadraticPart(1, 2, 3, 4) }));
+                    Assert.True(mtd.getInterpolation(out QuadraticInterpolation.cQuadraticPart[] quadraticBack));
+                    Assert.Equal(new[] { 1.0, 2, 3, 4 }, new[] { quadraticBack[0].A, quadraticBack[0].B, quadraticBack[0].C, quadraticBack[0].Begin });
+
+                    Assert.True(mtd.getModel(out string model));
+                    Assert.StartsWith("FT00153/2101B23000", model);
+                    Assert.True(mtd.setModel("FT00203/1000500000"));
+                    Assert.True(mtd.getModel(out model));
+                    Assert.StartsWith("FT00203/1000500000\0", model);
+                    Assert.True(mtd.setSerialNumber("SN12345678"));
+                    Assert.True(mtd.getSerialNumber(out string serial));
+                    Assert.Equal("SN12345678", serial);
+                    Assert.True(mtd.setProtocol(0, 1, 8, 4, 1, 0));
+                    Assert.True(mtd.getProtocol(out int protocol, out int baud, out int resolution, out int factor, out int unit, out int mod));
+                    Assert.Equal(new[] { 0, 1, 8, 4, 1, 0 }, new[] { protocol, baud, resolution, factor, unit, mod });
+                    Assert.True(mtd.setI2CAddress(0x21));
+                    Assert.True(mtd.getI2CAddress(out byte address));
+                    Assert.Equal(0x21, address);
+                    Assert.True(mtd.getVersion(out string version));
+                    Assert.StartsWith("2.1.0", version);
+                    Assert.True(mtd.getStatus(out uint fwChecksum, out uint fwCalculated));
+                    Assert.Equal(0xC0FFEEu, fwChecksum);
+                    Assert.False(device.Locked);
+                    Assert.True(mtd.Save());
+                    Assert.True(mtd.setLocked(true));
+                    Assert.True(device.Locked && device.Saves == 1);
+
+                    mtd.disconnect();
+                    mtd.setSerialPort(null);
+                    mtd.connect();
+                    Assert.True(WaitFor(() => !mtd.Error() && mtd.getValue() == 12.5, 20000));
+                }
+                finally { mtd.disconnect(); }
+            }
+        }
     }
 }
