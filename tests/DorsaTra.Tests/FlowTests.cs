@@ -8,7 +8,9 @@ namespace DorsaTra.Tests
 {
     public class FlowTests
     {
-        static bool WaitFor(Func<bool> condition, int ms = 3000)
+        // Generous: each driver's never-ending task waits for a pool thread, which comes slowly
+        // once earlier tests' drivers hold many.
+        static bool WaitFor(Func<bool> condition, int ms = 10000)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
@@ -158,9 +160,9 @@ namespace DorsaTra.Tests
                     Assert.False(flowControl.isStable());
 
                     // 8 measured for 10 wanted: 100 kPa * 10 / 8.
-                    Assert.True(WaitFor(() => { flowControl.poll(); return repiDevice.Setpoint == 125; }, 8000));
+                    Assert.True(WaitFor(() => { flowControl.poll(); return repiDevice.Setpoint == 125; }));
                     meterDevice.Raw = 10 * 1232;
-                    Assert.True(WaitFor(() => { flowControl.poll(); return flowControl.isStable(); }, 8000));
+                    Assert.True(WaitFor(() => { flowControl.poll(); return flowControl.isStable(); }));
                     Assert.Equal(125, repiDevice.Setpoint);
 
                     flowControl.pause();
@@ -187,7 +189,7 @@ namespace DorsaTra.Tests
                     flowControl.setFlow(10);
                     flowControl.go();
                     Assert.True(WaitFor(() => repiDevice.Setpoint == 100 && repi.PressureSensor.SignalStatistics.StableByMaxMinRate
-                        && meter.SignalStatistics.StableByMaxMinRate, 8000));
+                        && meter.SignalStatistics.StableByMaxMinRate));
                     flowControl.poll();   // out of tolerance at 8: a correction is due
 
                     meterDevice.Raw = 0;
