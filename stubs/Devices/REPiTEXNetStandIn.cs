@@ -25,6 +25,7 @@ namespace Devices
         public string Version = "1.0.0.9";                           // 10 bytes
         public float Setpoint;
         public bool Locked;
+        public int Saves;                                            // save commands received
         public byte[] Configuration = { 1, 0, 0, 0, 0, 1 };          // protocol, float temperature offset, sensors
         public byte[] FeedBleed = new byte[64];
         public byte[] Autotuning = new byte[31];                     // general parameters, five int transition status values
@@ -76,7 +77,7 @@ namespace Devices
             // Settings.
             On('L', p => { Locked = true; return ack; });
             On('l', p => { Locked = false; return ack; });
-            On('S', p => ack);
+            On('S', p => { Saves++; return ack; });
             On('C', p => { Configuration = Copy(p, 6); return ack; });
             On('c', p => Configuration);
             On('B', p => { FeedBleed = Copy(p, p.Length); return ack; });
@@ -94,7 +95,7 @@ namespace Devices
             On('J', p => { var c = CurvesOf(p[0]); c.Clear(); for (int i = 0; i < p[1]; i++) c.Add(Copy(p, 16, 2 + 16 * i)); return ack; });
             On('j', p => { var c = CurvesOf(p[0]); var a = new List<byte> { p[0], (byte)c.Count }; c.ForEach(a.AddRange); return a.ToArray(); });
             On('K', p => { var c = CurvesOf(p[0]); while (c.Count <= p[1]) c.Add(new byte[16]); c[p[1]] = Copy(p, 16, 2); return ack; });
-            On('k', p => { var c = CurvesOf(p[0]); return Concat(new[] { p[0], p[1] }, p[1] < c.Count ? c[p[1]] : new byte[16]); });
+            On('k', p => { var c = CurvesOf(p[0]); return p[1] < c.Count ? Concat(new[] { p[0], p[1] }, c[p[1]]) : new[] { p[0], p[1] }; });  // no curve: header only
         }
 
         // ---- frames ----

@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Devices;
+using LandaTra;
+using QuadraticInterpolation;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -126,6 +128,53 @@ namespace DorsaTra.Tests
 				Assert.Equal(5000f, adjust2.REPiTEXNetToAdjust.Single(a => a.REPiTEXNet == loaded).LocalSensorAdjustedPoints.Single().RawRead);
 			}
 			finally { Directory.Delete(dir, true); }
+		}
+
+		[Fact]
+		public void CalibrationDataWrittenToTheDeviceComesBackOnTheNextRead()
+		{
+			uint local = cREPiTEXNetConstants.LocalSensorID, remote = cREPiTEXNetConstants.RemoteSensorID;
+			foreach (string version in new[] { "1.0.0.8", "1.0.0.9" })    // bulk, then single-part curve opcodes
+				using (var pty = new PtyPair(51))
+				using (var device = new REPiTEXNetStandIn { Version = version })
+				{
+					device.Start(pty.DevicePort);
+					var driver = new cREPiTEXNet { SerialPort = pty.ProgramPort };
+					driver.Connect();
+					Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED && driver.Version == version));
+					var parts = new SafeBindingList<cQuadraticPart> { new cQuadraticPart(1e-6, 0.5, 3, 0), new cQuadraticPart(2e-6, 0.25, 7, 40000) };
+					Assert.True(driver.setInterpolation(parts, remote));
+					Assert.True(driver.getInterpolation(out SafeBindingList<cQuadraticPart> back, remote));
+					Assert.Equal(parts.Select(q => (q.B, q.Begin)), back.Select(q => (q.B, q.Begin)));
+					if (version == "1.0.0.8")
+					{
+						driver.Disconnect();
+						continue;
+					}
+
+					Assert.True(driver.SetCurveConfig(1000, -500, 0.1f, 25, 2, 123, 1.1f, 0.9f, 7, 2, local));
+					Assert.True(driver.getCurveConfig(out float pos, out float neg, out float tc, out float t, out float zero, out int zeroRaw, out float pf, out float nf, out uint flags, out byte n, local));
+					Assert.Equal(new[] { 1000, -500, 0.1f, 25, 2, 123, 1.1f, 0.9f, 7, 2 }, new[] { pos, neg, tc, t, zero, zeroRaw, pf, nf, flags, n });
+					Assert.True(driver.setThermalCompensation(20, 1, 0.0005f, remote));
+					Assert.True(driver.getThermalCompensation(out float tCold, out float coefA, out float coefB, remote));
+					Assert.Equal(new[] { 20, 1, 0.0005f }, new[] { tCold, coefA, coefB });
+					Assert.True(driver.setConfiguration(1, 0.75f, 3));
+					Assert.True(driver.getConfiguration(out int protocol, out float offset, out int sensors));
+					Assert.Equal(new[] { 1, 0.75f, 3 }, new[] { protocol, offset, sensors });
+					driver.FeedBleedConfig.maxPulseWidth = 1234;
+					Assert.True(driver.SetFeedBleedConfig());
+					Assert.True(driver.GetFeedBleedConfig(out cREPiTEXNetFeedBleed feedBleed));
+					Assert.Equal(1234, feedBleed.maxPulseWidth);
+					Assert.True(driver.setModel("REPi-104-21/0000-0") && driver.setSerialNumber("SN987654321"));
+					Assert.True(driver.getModel(out string model));
+					Assert.True(driver.getSerialNumber(out string serial));
+					Assert.Equal("REPi-104-21/0000-0SN987654321", model.TrimEnd('\0') + serial);
+					Assert.Equal(10000f, driver.Sensor.Range);
+					Assert.True(driver.Save() && driver.setLocked(true));
+					Assert.True(device.Saves == 1 && device.Locked);
+					Assert.True(driver.getStatus(out uint fwChks, out uint fwCalcChks) && fwChks == fwCalcChks && fwChks != 0);
+					driver.Disconnect();
+				}
 		}
 	}
 }
