@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -175,6 +176,45 @@ namespace DorsaTra.Tests
 					Assert.True(driver.getStatus(out uint fwChks, out uint fwCalcChks) && fwChks == fwCalcChks && fwChks != 0);
 					driver.Disconnect();
 				}
+		}
+
+		[Fact]
+		public void DriversSharingAutoDetectionSkipASerialClaimedByAnother()
+		{
+			const string model = "REPi-253-20/0077-1";
+			var accept = new List<string> { "77" };      // special code 77 leaves out other devices AUTO finds
+			using (var pty1 = new PtyPair(52))
+			using (var pty2 = new PtyPair(53))
+			using (var device1 = new REPiTEXNetStandIn { SerialNumber = "CAL52000001", Model = model })
+			using (var device2 = new REPiTEXNetStandIn { SerialNumber = "CAL53000002", Model = model })
+			{
+				device1.Start(pty1.DevicePort);
+				device2.Start(pty2.DevicePort);
+				var drivers = new List<cREPiTEXNet>();
+				Func<cREPiTEXNet> start = () =>
+				{
+					var driver = new cREPiTEXNet { SerialPort = null };
+					driver.Connect(accept, null, true);
+					driver.Connect();
+					drivers.Add(driver);
+					return driver;
+				};
+				Func<cREPiTEXNet, bool> up = d => d.ConnectionStatus == eConnectionStatus.eCONNECTED && d.Model == model;
+				try
+				{
+					var first = start();
+					var second = start();
+					Assert.True(WaitFor(() => up(first) && up(second), 60000));
+					Assert.Equal(new[] { "CAL52000001", "CAL53000002" }, new[] { first.SerialNumber, second.SerialNumber }.OrderBy(x => x));
+					string freed = second.SerialNumber;
+					second.Disconnect();
+					second.Unassign();
+					var third = start();
+					Assert.True(WaitFor(() => up(third) && third.SerialNumber == freed, 60000));
+					Assert.NotEqual(first.SerialNumber, third.SerialNumber);
+				}
+				finally { drivers.ForEach(d => d.Disconnect()); }
+			}
 		}
 	}
 }
