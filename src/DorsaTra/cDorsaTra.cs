@@ -742,6 +742,8 @@ namespace DorsaTra
                     portIdx = -1;
                     AutoDetectPort = false;
 
+                    // The task closes the port on its next pass; PortName cannot change while open.
+                    for (int i = 0; i < 100 && TheSerialPort.IsOpen; i++) System.Threading.Thread.Sleep(10);
                     TheSerialPort.PortName = comName;
 
                     if (wasConnected)
@@ -963,17 +965,14 @@ namespace DorsaTra
                         if (c == 10 || c == 13)
                         {
                             // A line is parsed only if it is exactly 20 characters long before the
-                            // CR or LF. Any other length is discarded.
+                            // CR or LF. Either way the line is then cleared.
                             if (strMF.Length == strMFLen)
                             {
                                 List<string> li = (strMF.Split(';')).ToList();
                                 li[0] = li[0].Trim();
-                                // The value is the first field before ';'. float.TryParse uses the
-                                // current culture, so the '.' is replaced with ',' to suit a comma
-                                // decimal separator.
-                                li[0] = li[0].Replace('.', ',');
+                                // The value is the first field before ';', with '.' as decimal mark.
                                 float flow1;
-                                if (float.TryParse(li[0], out flow1))
+                                if (float.TryParse(li[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out flow1))
                                 {
                                     SignalStatistics.Add(flow1);
                                     flow = (float)SignalStatistics.Average;
@@ -996,10 +995,7 @@ namespace DorsaTra
                                     MessageTimer.Restart();
                                 }
                             }
-                            else
-                            {
-                                strMF = "";
-                            }
+                            strMF = "";
                         }
                         else
                         {

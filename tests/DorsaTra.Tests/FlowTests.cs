@@ -274,5 +274,51 @@ namespace DorsaTra.Tests
                 finally { mtd.disconnect(); }
             }
         }
+
+        [Fact]
+        public void MF700ReadsEveryLineOfItsStreamAndReportsASilentDevice()
+        {
+            using (var pty = new PtyPair(39))
+            using (var device = new MF700StandIn { Ripple = 5 })
+            {
+                device.Start(pty.DevicePort);
+                var mf700 = new cMF700();
+                GC.SuppressFinalize(mf700);   // same finalizer as ~cMTD
+                mf700.setSerialPort(pty.ProgramPort);
+                mf700.init();
+                try
+                {
+                    // 17.345 and 7.345 alternate; a reader losing every second line sees only one of them.
+                    Assert.True(WaitFor(() => !mf700.Error() && Math.Abs(mf700.getValue() - 12.345) < 0.1), "flow " + mf700.getValue());
+                    device.Silent = true;
+                    Assert.True(WaitFor(() => mf700.Error()));
+                }
+                finally { mf700.disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void MF700MovesToAnotherPortWhileConnected()
+        {
+            using (var first = new PtyPair(30))
+            using (var second = new PtyPair(31))
+            using (var device1 = new MF700StandIn())
+            using (var device2 = new MF700StandIn { Flow = 2.5 })
+            {
+                device1.Start(first.DevicePort);
+                device2.Start(second.DevicePort);
+                var mf700 = new cMF700();
+                GC.SuppressFinalize(mf700);
+                mf700.setSerialPort(first.ProgramPort);
+                mf700.init();
+                try
+                {
+                    Assert.True(WaitFor(() => Math.Abs(mf700.getValue() - 12.345) < 1e-3));
+                    mf700.setSerialPort(second.ProgramPort);
+                    Assert.True(WaitFor(() => Math.Abs(mf700.getValue() - 2.5) < 1e-3), "flow " + mf700.getValue());
+                }
+                finally { mf700.disconnect(); }
+            }
+        }
     }
 }
