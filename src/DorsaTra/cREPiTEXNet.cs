@@ -746,7 +746,9 @@ namespace DorsaTra {
                                     SerialMode = eSerialMode.eSETUP;
                                     bError = true;
                                 }
-                                RequestMState = eRequestMState.eFLOW;
+                                // Only an accepted model (which set eFLOW) connects; a rejected,
+                                // missing or mismatched answer leaves the port or asks again.
+                                if (RequestMState == eRequestMState.eFLOW) {
                                 ConnectionStatus = eConnectionStatus.eCONNECTED;
                                 // A local copy guards against a subscriber leaving between the
                                 // null check and the call.
@@ -769,6 +771,7 @@ namespace DorsaTra {
                                             theDelegate.DynamicInvoke(new object[] { this, new System.ComponentModel.PropertyChangedEventArgs(null) });
                                         }
                                     }
+                                }
                                 }
                             }
                         }

@@ -216,5 +216,22 @@ namespace DorsaTra.Tests
 				finally { drivers.ForEach(d => d.Disconnect()); }
 			}
 		}
+
+		[Fact]
+		public void DeviceRejectedBySpecialCodeIsNeverReportedConnected()
+		{
+			using (var pty = new PtyPair(54))
+			using (var device = new REPiTEXNetStandIn { SerialNumber = "CAL54000003", Model = "REPi-253-20/0055-1" })
+			{
+				device.Start(pty.DevicePort);
+				var driver = new cREPiTEXNet { SerialPort = pty.ProgramPort };
+				int connects = 0;
+				driver.OnConnect += (sender, e) => connects++;
+				driver.Connect(null, new List<string> { "55" }, false);
+				driver.Connect();
+				Assert.False(WaitFor(() => connects > 0 || driver.ConnectionStatus == eConnectionStatus.eCONNECTED, 3000));
+				driver.Disconnect();
+			}
+		}
 	}
 }
