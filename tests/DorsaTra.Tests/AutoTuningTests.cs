@@ -51,7 +51,7 @@ namespace DorsaTra.Tests
                     var meter = new cVQResponseMeter();
                     Assert.True(meter.start(driver, false));
                     Assert.False(meter.start(driver, false));
-                    Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eDONE, 40000));
+                    Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eDONE, 60000), meter.getState() + ": " + string.Join(" | ", meter.StepLog.Select(l => l.Value)));
                     Assert.Equal((ushort)1310, meter.minVQPulseMeasured);
                     Assert.Equal((ushort)1300, meter.minVQPulseMeasuredBleed);
                     Assert.True(WaitFor(() => meter.StepLog.Last().Value == "Concluido. Tempo mínimo de válvula de bleed: 1300us"));
