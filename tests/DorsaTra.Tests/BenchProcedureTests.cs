@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Devices;
+using UsbRelayNet.RelayLib;
 using Xunit;
 
 namespace DorsaTra.Tests
@@ -94,9 +95,13 @@ namespace DorsaTra.Tests
                 var unitB = Connect(ptyB, deviceB);
                 try
                 {
+                    var valves = new cUSBRelay();
+                    valves.Init();
+                    var seen = new HashSet<int>();
+                    valves.PropertyChanged += (s, e) => seen.Add(valves.Output);
                     var proc = new cPressureAdjustProcedure
                     {
-                        DigitalOutput = new cDigitalIO(),
+                        DigitalOutput = valves,
                         PressureRegulator = repi,
                         ReferenceSensor = new cPressureSensor(),
                         Configuration = new cREPiTEXNetProperties { Model = "REPi-605-20/0000-3" },
@@ -131,9 +136,47 @@ namespace DorsaTra.Tests
                     // Unit B refused the curve info: reported as an error, its adjust flags false.
                     Assert.Equal(ePressureAdjustStatus.eERROR, proc.REPiTEXNetToAdjust[1].AdjustStatus);
                     Assert.False(unitB.PositiveAdjustOK || unitB.NegativeAdjustOK);
-                    Assert.Equal(0, proc.DigitalOutput.Output);
+                    // Valves: positive valve (bit 7) with exhaust (bit 5) shut, then venting.
+                    Assert.Contains(128, seen);
+                    Assert.Contains(128 | 32, seen);
+                    Assert.DoesNotContain(true, RelaysEnumerator.Board.Channels);
                 }
                 finally { unitA.Disconnect(); unitB.Disconnect(); repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void StoredPointsAreRefittedAndResent()
+        {
+            using (var pty = new PtyPair(83))
+            using (var device = new BenchUnit())
+            {
+                var unit = Connect(pty, device);
+                try
+                {
+                    // Raw 1000 at zero; above it the reference is 0.5 x + 0.0001 x² of the raw counts x.
+                    var adjust = new cREPiTEXNetToAdjust(unit);
+                    float[] raw = { 1000, 2000, 3000, 4000 }, reference = { 0, 600, 1400, 2400 };
+                    for (int i = 0; i < 4; i++)
+                        adjust.LocalSensorAdjustedPoints.Add(new cPressureAdjustedPoint(i * 1000, reference[i], reference[i], raw[i], 20 + i, i));
+
+                    Assert.True(adjust.CalcCoeficients(cREPiTEXNetConstants.LocalSensorID));
+                    Assert.True(adjust.SendCoefs());
+
+                    Assert.Equal(2, device.Curves[1].Count);
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Assert.Equal(0.0001f, CurveFloat(device, 1, i, 0), 7);
+                        Assert.Equal(0.5f, CurveFloat(device, 1, i, 1), 5);
+                        Assert.Equal(0f, CurveFloat(device, 1, i, 2), 2);
+                        Assert.Equal(i * 1000, BitConverter.ToInt32(device.Curves[1][i], 12));
+                    }
+                    Assert.Equal(21.5f, BitConverter.ToSingle(device.CurveInfo[1], 13));
+                    Assert.Equal(1000, BitConverter.ToInt32(device.CurveInfo[1], 21));
+                    Assert.Equal(2, device.CurveInfo[1][37]);
+                    Assert.Equal(1, device.Saves);
+                }
+                finally { unit.Disconnect(); }
             }
         }
     }
