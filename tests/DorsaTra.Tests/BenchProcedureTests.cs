@@ -179,5 +179,78 @@ namespace DorsaTra.Tests
                 finally { unit.Disconnect(); }
             }
         }
+    
+
+        [Fact]
+        public void CalibrationJudgesEachPointAndApprovesBothDirectionsOfANegativeModel()
+        {
+            const string negativeModel = "REPi-605-20/0000-3";   // remote sensor and vacuum regulation
+            using (var ptyBench = new PtyPair(84))
+            using (var ptyA = new PtyPair(85))
+            using (var ptyB = new PtyPair(86))
+            using (var bench = new REPiStandIn())
+            using (var deviceA = new BenchUnit { Model = negativeModel })
+            using (var deviceB = new BenchUnit { Model = negativeModel, SerialNumber = "TX000000002", SensorOffset = 1000 })
+            {
+                deviceA.BenchPressure = deviceB.BenchPressure = () => (float)(bench.Pressure * 1000);
+                var repi = Regulator(ptyBench, bench);
+                var unitA = Connect(ptyA, deviceA);
+                var unitB = Connect(ptyB, deviceB);
+                try
+                {
+                    var valves = new cUSBRelay();
+                    valves.Init();
+                    var proc = new cPressureCalibrationProcedure
+                    {
+                        DigitalOutput = valves,
+                        PressureRegulator = repi,
+                        ReferenceSensor = new cPressureSensor(),
+                    };
+                    proc.Add(unitA);
+                    proc.Add(unitB);
+                    var calA = proc.REPiTEXNetToCalibrate[0];
+                    var calB = proc.REPiTEXNetToCalibrate[1];
+
+                    // Positive run over the default points (tolerance 0.25 %): A reads 12.5 Pa high and
+                    // passes; B reads 1000 Pa high, 1 % at 100 kPa, and fails.
+                    proc.Start(ePressureCalibrationDirection.ePOSITIVE, cREPiTEXNetConstants.LocalSensorID);
+                    Run(proc.IsRunning, proc.Poll, proc.ReferenceSensor, bench);
+                    Assert.Equal(ePressureCalibrationStep.eDONE_FAIL, proc.CalibrationStep);
+                    Assert.Equal(6, calA.LocalSensorCalibratedPoints.Count);
+                    foreach (var p in calA.LocalSensorCalibratedPoints)
+                        Assert.InRange(p.Error, (p.PressureSetpoint == 0 ? 0 : 12.5 / p.PressureSetpoint) - 1e-5, (p.PressureSetpoint == 0 ? 0 : 12.5 / p.PressureSetpoint) + 1e-5);
+                    Assert.InRange(calB.LocalSensorCalibratedPoints[1].Error, 0.0099, 0.0101);
+                    Assert.Equal(ePressureCalibrationStatus.eDONE_SUCCESS, calA.CalibrationStatus);
+                    Assert.Equal(ePressureCalibrationStatus.eDONE_FAIL, calB.CalibrationStatus);
+                    // A model with negative regulation is not approved on the positive side alone.
+                    Assert.True(unitA.PositiveCalibrationOK && !unitA.Approved);
+                    Assert.False(unitB.PositiveCalibrationOK);
+
+                    // Negative run, both sensors: the zero point is local only, -50 kPa takes both.
+                    proc.CalibrationPoints.Add(new cCalibrationPressurePoint(-50000, true, true, 0, 200, 100, 100, 200, 0.0025f));
+                    proc.Start(ePressureCalibrationDirection.eNEGATIVE, cREPiTEXNetConstants.LocalSensorID | cREPiTEXNetConstants.RemoteSensorID);
+                    Run(proc.IsRunning, proc.Poll, proc.ReferenceSensor, bench);
+                    Assert.Equal(8, calA.LocalSensorCalibratedPoints.Count);
+                    Assert.Equal(-50000f, calA.RemoteSensorCalibratedPoints.Single().PressureSetpoint);
+                    Assert.True(unitA.NegativeCalibrationOK && unitA.Approved);
+                    Assert.False(unitB.NegativeCalibrationOK || unitB.Approved);
+                    Assert.DoesNotContain(true, RelaysEnumerator.Board.Channels);
+                }
+                finally { unitA.Disconnect(); unitB.Disconnect(); repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void StandardErrorIsInterpolatedBetweenCertificatePoints()
+        {
+            var standard = new cStandardCal();
+            standard.CalPoints.Add(new cCalPoint { Value = 0, Error = 0.1 });
+            standard.CalPoints.Add(new cCalPoint { Value = 100, Error = 0.3 });
+            standard.CalPoints.Add(new cCalPoint { Value = 200, Error = -0.1 });
+            Assert.Equal(0.2, standard.getError(50), 9);
+            Assert.Equal(0.1, standard.getError(150), 9);
+            standard.CalPoints[2].Error = 0.5;   // an edited certificate point reshapes the curve
+            Assert.Equal(0.4, standard.getError(150), 9);
+        }
     }
 }
