@@ -16,14 +16,12 @@ namespace DorsaTra.Tests
     /// </summary>
     public class BenchProcedureTests
     {
-        /// <summary>Unit on the bench: reads the bench pressure, counts saves, can refuse one opcode.</summary>
+        /// <summary>Unit on the bench: reads the bench pressure, can refuse one opcode.</summary>
         class BenchUnit : REPiTEXNetStandIn
         {
             public Func<float> BenchPressure = () => 0;
-            public int Saves;
             public BenchUnit(char refused = '\0')
             {
-                On('S', p => { Saves++; return new byte[0]; });
                 if (refused != '\0') On(refused, p => null);
             }
             protected override void OnTick() { Pressure = BenchPressure(); }
