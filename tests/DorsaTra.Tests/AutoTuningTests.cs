@@ -5,32 +5,13 @@ using System.Threading;
 using Devices;
 using DorsaTra.AutoTunning;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
     /// <summary>Auto-tuning: TIC panel, noise meter and valve response meter (ptys 70-79).</summary>
     public class AutoTuningTests
     {
-        static bool WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
-
-        static cREPiTEXNet Connected(PtyPair pty)
-        {
-            var driver = new cREPiTEXNet();
-            driver.SerialPort = pty.ProgramPort;
-            driver.Connect();
-            Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED));
-            return driver;
-        }
-
         [Fact]
         public void ValveResponseMeterFindsTheSmallestFeedAndBleedPulsesAndCanBeStopped()
         {

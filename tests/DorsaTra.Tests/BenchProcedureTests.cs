@@ -6,6 +6,7 @@ using System.Threading;
 using Devices;
 using UsbRelayNet.RelayLib;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
@@ -25,17 +26,6 @@ namespace DorsaTra.Tests
                 if (refused != '\0') On(refused, p => null);
             }
             protected override void OnTick() { Pressure = BenchPressure(); }
-        }
-
-        static bool WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(20);
-            }
-            return true;
         }
 
         static cREPiTEXNet Connect(PtyPair pty, BenchUnit device)

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using Devices;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
@@ -10,17 +11,6 @@ namespace DorsaTra.Tests
     {
         // Generous: each driver's never-ending task waits for a pool thread, which comes slowly
         // once earlier tests' drivers hold many.
-        static bool WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
         [Fact]
         public void AlicatReadsLiveValuesAndAcknowledgesCommands()
         {

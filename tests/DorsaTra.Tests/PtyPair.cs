@@ -29,6 +29,28 @@ namespace DorsaTra.Tests
                 Thread.Sleep(20);
         }
 
+        /// <summary>Polls the condition every 20 ms; false when it is still unmet after ms.</summary>
+        public static bool WaitFor(Func<bool> condition, int ms = 10000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.ElapsedMilliseconds > ms) return false;
+                Thread.Sleep(20);
+            }
+            return true;
+        }
+
+        /// <summary>A cREPiTEXNet driver connected to the stand-in on this pair.</summary>
+        public static cREPiTEXNet Connected(PtyPair pty)
+        {
+            var driver = new cREPiTEXNet();
+            driver.SerialPort = pty.ProgramPort;
+            driver.Connect();
+            Xunit.Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED));
+            return driver;
+        }
+
         public void Dispose()
         {
             try { socat.Kill(); socat.WaitForExit(2000); } catch (Exception) { }

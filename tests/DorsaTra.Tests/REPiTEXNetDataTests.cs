@@ -9,22 +9,12 @@ using QuadraticInterpolation;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
 	public class REPiTEXNetDataTests
 	{
-		static bool WaitFor(Func<bool> condition, int ms = 10000)
-		{
-			var clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				if (clock.ElapsedMilliseconds > ms) return false;
-				Thread.Sleep(20);
-			}
-			return true;
-		}
-
 		static void Click(Control root, string name) => ((Button)root.Controls.Find(name, true).Single()).PerformClick();
 
 		[Fact]

@@ -3,32 +3,13 @@ using System.Diagnostics;
 using System.Threading;
 using Devices;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
     /// <summary>cREPiTEXNet against the REPiTEXNet stand-in on ptys 0-9.</summary>
     public class REPiTEXNetTests
     {
-        static bool WaitFor(Func<bool> condition, int ms = 10000)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
-
-        static cREPiTEXNet Connected(PtyPair pty)
-        {
-            var driver = new cREPiTEXNet();
-            driver.SerialPort = pty.ProgramPort;
-            driver.Connect();
-            Assert.True(WaitFor(() => driver.ConnectionStatus == eConnectionStatus.eCONNECTED));
-            return driver;
-        }
-
         [Fact]
         public void ConnectsOnNamedPortAndOnAutoThenDisconnects()
         {

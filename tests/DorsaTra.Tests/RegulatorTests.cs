@@ -4,22 +4,12 @@ using System.Threading;
 using System.Windows.Forms;
 using Devices;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
     public class RegulatorTests
     {
-        static bool WaitFor(Func<bool> condition, int ms = 4000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > ms) return false;
-                Thread.Sleep(20);
-            }
-            return true;
-        }
-
         static bool Connected(cPressureRegulator r) => r.ConnectionStatus == eConnectionStatus.eCONNECTED;
 
         [Fact]
