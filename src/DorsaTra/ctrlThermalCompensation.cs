@@ -110,6 +110,14 @@ namespace DorsaTra
             edtSpanHot.DataBindings.Add("Text", THCompProperties, "SpanHot");
             edtCoefA.DataBindings.Add("Text", THCompProperties, "coefA");
             edtCoefB.DataBindings.Add("Text", THCompProperties, "coefB");
+            // Mono's bindings do not follow PropertyChanged, so the boxes read the captured values
+            // and the coefficients again when they change.
+            THCompProperties.PropertyChanged += (s, e) =>
+            {
+                foreach (TextBox edt in new[] { edtTCold, edtZeroCold, edtSpanCold, edtTHot, edtZeroHot, edtSpanHot, edtCoefA, edtCoefB })
+                    foreach (Binding b in edt.DataBindings)
+                        b.ReadValue();
+            };
         }
 
         /// <summary>

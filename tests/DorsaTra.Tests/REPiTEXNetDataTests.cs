@@ -45,6 +45,7 @@ namespace DorsaTra.Tests
 				Assert.Equal(new[] { 20.0, 60, 10, 50, 1010, 1070 }, new[] { props.TCold, props.THot, props.ZeroCold, props.ZeroHot, props.SpanCold, props.SpanHot });
 				Assert.Equal(1.0, props.coefA, 9);                  // zero drifts 40 over 40 degrees
 				Assert.Equal(0.02 / 40, props.coefB, 9);            // span 1000 -> 1020
+				Assert.Equal(props.coefA.ToString(), ctrl.Controls.Find("edtCoefA", true).Single().Text);
 			}
 		}
 
