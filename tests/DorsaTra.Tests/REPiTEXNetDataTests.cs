@@ -194,8 +194,9 @@ namespace DorsaTra.Tests
 				try
 				{
 					var first = start();
+					Assert.True(WaitFor(() => up(first), 60000));  // one scan at a time: ptys are not exclusive
 					var second = start();
-					Assert.True(WaitFor(() => up(first) && up(second), 60000));
+					Assert.True(WaitFor(() => up(second), 60000));
 					Assert.Equal(new[] { "CAL52000001", "CAL53000002" }, new[] { first.SerialNumber, second.SerialNumber }.OrderBy(x => x));
 					string freed = second.SerialNumber;
 					second.Disconnect();
