@@ -85,6 +85,8 @@ namespace DorsaTra
 			// loadParameters must run before this line because it is where CycleTest is created.
 			// Saved setpoints and tests are copied into it there.
 			CycleTest.REPi = REPiTEXNet;
+			// The saved unit is applied before the tests grid is bound, which draws the selected test.
+			selectUnitsMenu(Parameters.PressureUnit);
 			// Mono's DataGridView fails when the user adds a row to a bound list, so the setpoints
 			// grid is unbound: it is filled from CycleTest.Setpoints here and read back by
 			// readSetpoints. Setpoint values are kept in Pa, as in the list.
@@ -113,7 +115,6 @@ namespace DorsaTra
 			if (Parameters.Sampler == null)
 				Parameters.Sampler = new cSampler();
 
-			selectUnitsMenu(Parameters.PressureUnit);
 			reloadChart();
 			// ready stays false until setup is done, so the CheckedChanged and
 			// SelectedIndexChanged handlers ignore the events that data binding raises while the
@@ -135,6 +136,12 @@ namespace DorsaTra
 		{
 			// The sampling timer is paused while the series is rebuilt, and it is put back to its
 			// earlier state afterwards.
+			// Reviewed tests (the series after the empty first one) are drawn again instead.
+			if (Grafico.Series.Count > 1)
+			{
+				dataGridTests_SelectionChanged(dataGridTests, EventArgs.Empty);
+				return;
+			}
 			bool autoChartRunning = timer1.Enabled;
 			timer1.Enabled = false;
 			//Scale setup ranges.
@@ -228,8 +235,8 @@ namespace DorsaTra
 		private void stripPressUnit_Click(object sender, EventArgs e)
 		{
 			selectUnitsMenu((ePressureUnits)((sender as ToolStripMenuItem).Tag));
-			// The manual capture is redrawn from its samples in the new unit; a running cycle test
-			// keeps its points.
+			// The manual capture or the reviewed tests are redrawn in the new unit; a running cycle
+			// test keeps its points.
 			if (CycleTest.State != eCycleTestState.eRUNNING)
 				reloadChart();
 		}

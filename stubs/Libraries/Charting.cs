@@ -193,9 +193,13 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				yield return Math.Abs(lo + k * step) < step / 1e6 ? 0 : lo + k * step;
 		}
 
-		static string Label(Axis axis, double v)
+		/// <summary>Without a format, as many decimals as the step between grid lines needs.</summary>
+		static string Label(Axis axis, double v, double step)
 		{
-			return string.IsNullOrEmpty(axis.LabelStyle.Format) ? v.ToString("G4") : v.ToString(axis.LabelStyle.Format);
+			int decimals = 0;
+			while (decimals < 15 && Math.Abs(step * Math.Pow(10, decimals) - Math.Round(step * Math.Pow(10, decimals))) > 1e-6 * step * Math.Pow(10, decimals))
+				decimals++;
+			return string.IsNullOrEmpty(axis.LabelStyle.Format) ? v.ToString("F" + decimals) : v.ToString(axis.LabelStyle.Format);
 		}
 
 		static Pen GridPen(Axis axis)
@@ -229,7 +233,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				foreach (double x in Ticks(x0, x1, sx))
 				{
 					g.DrawLine(grid, px(x), plot.Top, px(x), plot.Bottom);
-					string l = Label(AxisX, x);
+					string l = Label(AxisX, x, sx);
 					g.DrawString(l, font, black, px(x) - g.MeasureString(l, font).Width / 2, plot.Bottom + 3);
 				}
 			using (var grid = GridPen(AxisY))
@@ -237,13 +241,13 @@ namespace System.Windows.Forms.DataVisualization.Charting
 				{
 					float fy = py(y, y0, y1);
 					g.DrawLine(grid, plot.Left, fy, plot.Right, fy);
-					string l = Label(AxisY, y);
+					string l = Label(AxisY, y, sy);
 					g.DrawString(l, font, black, plot.Left - g.MeasureString(l, font).Width - 3, fy - font.Height / 2);
 				}
 			if (secondary)
 				using (var b = new SolidBrush(AxisY2.LabelStyle.ForeColor))
 					foreach (double z in Ticks(z0, z1, sz))
-						g.DrawString(Label(AxisY2, z), font, b, plot.Right + 3, py(z, z0, z1) - font.Height / 2);
+						g.DrawString(Label(AxisY2, z, sz), font, b, plot.Right + 3, py(z, z0, z1) - font.Height / 2);
 			using (var pen = new Pen(AxisX.LineColor, Math.Max(1, AxisX.LineWidth)))
 				g.DrawRectangle(pen, plot.Left, plot.Top, plot.Width, plot.Height);
 			if (secondary)

@@ -230,6 +230,16 @@ namespace DorsaTra.Tests
                 }
                 form.AutoEscalaY.Checked = false;
                 Get<DataGridView>(form, "gridCyclesSetpoints").Rows.Add(150000.0, 3);
+                var test = new cSampler();   // a finished cycle test, kept in Pa as the cycle test keeps it
+                test.start(1);
+                test.add(100000, ePressureUnits.ePUNIT_PA, 25, 0);
+                test.add(200000, ePressureUnits.ePUNIT_PA, 25, 1000);
+                test.end();
+                Get<cCycleTest>(form, "CycleTest").Tests.Add(test);
+                var capture = Get<cParameters>(form, "Parameters").Sampler;   // a manual capture
+                capture.start(0);
+                capture.add(3, ePressureUnits.ePUNIT_BAR, 25, 0);
+                capture.end();
                 Get<Button>(form, "button3").PerformClick();
             }, folder);
             Assert.True(File.Exists(Path.Combine(folder, "config.xml")));
@@ -247,6 +257,14 @@ namespace DorsaTra.Tests
                 var row = Get<DataGridView>(form, "gridCyclesSetpoints").Rows[0];
                 Assert.Equal("1.50000", row.Cells["Setpoint"].FormattedValue);
                 Assert.Equal(3, row.Cells["Seconds"].Value);
+
+                // The finished test, selected at the start, is drawn in the saved unit, and again
+                // in each unit picked while it is reviewed, with no manual capture in between.
+                var series = Get<Chart>(form, "Grafico").Series;
+                Assert.Equal(new[] { 1.0, 2.0 }, series[1].Points.Select(p => p.YValues[0]));
+                Get<ToolStripMenuItem>(form, "stripMenuPressUnit").DropDownItems.Cast<ToolStripMenuItem>().First(i => i.Text == "kPa").PerformClick();
+                Assert.Equal(new[] { 100.0, 200.0 }, series[1].Points.Select(p => p.YValues[0]));
+                Assert.Empty(series[0].Points);
             }, folder);
         }
 
