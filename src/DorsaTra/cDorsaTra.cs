@@ -711,12 +711,12 @@ namespace DorsaTra
                 if (TheTask.Status == TaskStatus.Running)
                 {
                     TaskEnd = true;
-                    while (TheTask.Status != TaskStatus.RanToCompletion)
-                    {
-                        Task.Delay(100);
-                    }
+                    // The task holds this object, so it still runs only at runtime shutdown, when
+                    // its thread no longer runs: the wait is bounded.
+                    TheTask.Wait(100);
                 }
-                TheTask.Dispose();
+                if (TheTask.IsCompleted)
+                    TheTask.Dispose();
             }
         }
 

@@ -766,9 +766,9 @@ namespace DorsaTra {
                                             _SyncInvoke = Owner as System.ComponentModel.ISynchronizeInvoke;
                                         }
                                         if ((_SyncInvoke != null) && (_SyncInvoke.InvokeRequired)) {    //Faz chamada do delegado, sincronizada no thread do objeto sincronizado.
-                                            _SyncInvoke.BeginInvoke(theDelegate, new object[] { this, new System.ComponentModel.PropertyChangedEventArgs(null) });
+                                            _SyncInvoke.BeginInvoke(theDelegate, new object[] { this, new REPiTEXNetEventArgs() });
                                         } else {    //Faz a chamada do delegado.
-                                            theDelegate.DynamicInvoke(new object[] { this, new System.ComponentModel.PropertyChangedEventArgs(null) });
+                                            theDelegate.DynamicInvoke(new object[] { this, new REPiTEXNetEventArgs() });
                                         }
                                     }
                                 }

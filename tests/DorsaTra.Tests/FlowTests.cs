@@ -201,8 +201,6 @@ namespace DorsaTra.Tests
             {
                 device.Start(pty.DevicePort);
                 var mtd = new cMTD();
-                // ~cMTD spins until its task completes, which never happens at Mono's exit: the test host would hang.
-                GC.SuppressFinalize(mtd);
                 mtd.setSerialPort(pty.ProgramPort);
                 mtd.init();
                 try
@@ -273,7 +271,6 @@ namespace DorsaTra.Tests
             {
                 device.Start(pty.DevicePort);
                 var mf700 = new cMF700();
-                GC.SuppressFinalize(mf700);   // same finalizer as ~cMTD
                 mf700.setSerialPort(pty.ProgramPort);
                 mf700.init();
                 try
@@ -298,7 +295,6 @@ namespace DorsaTra.Tests
                 device1.Start(first.DevicePort);
                 device2.Start(second.DevicePort);
                 var mf700 = new cMF700();
-                GC.SuppressFinalize(mf700);
                 mf700.setSerialPort(first.ProgramPort);
                 mf700.init();
                 try

@@ -55,7 +55,11 @@ namespace DorsaTra.Tests
             using (var device = new REPiTEXNetStandIn { SensorOffset = 7f, Temperature = 31.25f })
             {
                 device.Start(pty.DevicePort);
-                var driver = Connected(pty);
+                var driver = new cREPiTEXNet { SerialPort = pty.ProgramPort };
+                REPiTEXNetEventArgs connected = null;
+                driver.OnConnect += (s, e) => connected = e;
+                driver.Connect();
+                Assert.True(WaitFor(() => connected != null));
                 Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 7f && driver.SensorRemote.UnfilteredPressure == 7f
                     && driver.TemperatureSensor.Temperature == 31.25f));
                 device.SensorOffset = 9f;
