@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
@@ -10,6 +13,32 @@ namespace DorsaTra
     /// </summary>
     static class cTEXBindingParser
     {
+        /// <summary>
+        /// Mono's bindings do not follow PropertyChanged. The handler leaves the objects that the
+        /// boxes in parent are bound to (follow false, before they are rebound) or joins them
+        /// (follow true, after).
+        /// </summary>
+        public static void FollowBindings(Control parent, PropertyChangedEventHandler handler, bool follow)
+        {
+            foreach (INotifyPropertyChanged source in Bindings(parent).Select(b => b.DataSource).OfType<INotifyPropertyChanged>().Distinct())
+                if (follow) source.PropertyChanged += handler; else source.PropertyChanged -= handler;
+        }
+
+        /// <summary>
+        /// The boxes in parent bound to the property of sender that changed (to all of its
+        /// properties when no name is given) read their value again.
+        /// </summary>
+        public static void ReadBindings(Control parent, object sender, PropertyChangedEventArgs e)
+        {
+            foreach (Binding b in Bindings(parent).Where(b => b.DataSource == sender && (string.IsNullOrEmpty(e.PropertyName) || b.BindingMemberInfo.BindingField == e.PropertyName)))
+                b.ReadValue();
+        }
+
+        static IEnumerable<Binding> Bindings(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => c.DataBindings.Cast<Binding>().Concat(Bindings(c))).ToList();
+        }
+    
     
         /// <summary>
         /// Text is parsed in the current culture and then converted into Pa. Bad input is

@@ -67,6 +67,7 @@ namespace DorsaTra
         /// </summary>
         void AdjustBindings()
         {
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, false);
             edtAlpha.DataBindings.Clear();
             edtOrder.DataBindings.Clear();
             edtWindow.DataBindings.Clear();
@@ -85,6 +86,15 @@ namespace DorsaTra
             edtTime.DataBindings.Add("Text", PressureRegulator.PressureSensor.SignalStatistics, "TimeToConsiderStable");
             // Tolerance is bound on the regulator itself, not on the sensor statistics.
             edtTolerance.DataBindings.Add("Text", PressureRegulator, "Tolerance");
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, true);
+        }
+
+        /// <summary>
+        /// Mono's bindings do not follow PropertyChanged, so the boxes read a changed value again.
+        /// </summary>
+        void BoundValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            cTEXBindingParser.ReadBindings(this, sender, e);
         }
 
         public string TitleText

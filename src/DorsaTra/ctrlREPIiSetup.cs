@@ -72,6 +72,7 @@ namespace DorsaTra
         /// </summary>
         private void AdjustBindings()
         {
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, false);
             edtAlpha.DataBindings.Clear();
             edtOrder.DataBindings.Clear();
             edtWindow.DataBindings.Clear();
@@ -91,8 +92,17 @@ namespace DorsaTra
             edtDelta.DataBindings.Add("Text", REPi.PressureSensor.SignalStatistics, "DeltaToConsiderStable");
             edtTime.DataBindings.Add("Text", REPi.PressureSensor.SignalStatistics, "TimeToConsiderStable");
             edtTolerance.DataBindings.Add("Text", REPi, "Tolerance");
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, true);
 
 
+        }
+
+        /// <summary>
+        /// Mono's bindings do not follow PropertyChanged, so the boxes read a changed value again.
+        /// </summary>
+        void BoundValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            cTEXBindingParser.ReadBindings(this, sender, e);
         }
 
         public String TitleText

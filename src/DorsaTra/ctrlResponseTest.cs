@@ -45,6 +45,30 @@ namespace DorsaTra
             ResponseTest.TestParameters.Add(new cREPiResponseTestParameters(250000, 2000, 2000, 1000));
             // Bound after seeding: Mono's grid throws when a row is added to an empty list it shows.
             gridResponseParam.DataSource = ResponseTest.TestParameters;
+            // Mono raises no CellParsing: typed text reaches the parsing handler through these.
+            foreach (DataGridView grid in new[] { gridResponseParam, gridResponseResult })
+            {
+                grid.CellValidating += (s, e) => e.Cancel = readTypedText(grid, e.RowIndex, e.ColumnIndex);
+                grid.DataError += (s, e) => readTypedText(grid, e.RowIndex, e.ColumnIndex);
+            }
+        }
+
+        /// <summary>
+        /// Mono converts typed text as a plain number in the stored unit before CellValidating, and
+        /// a whole number of ms refuses seconds with decimals (DataError). The typed text is read
+        /// here by the parsing handler instead; when it applies, the edit ends with the value it
+        /// gives and true tells CellValidating to drop Mono's own value.
+        /// </summary>
+        private bool readTypedText(DataGridView grid, int row, int column)
+        {
+            DataGridViewCell cell = grid.Rows[row].Cells[column];
+            var parsing = new DataGridViewCellParsingEventArgs(row, column, cell.EditedFormattedValue, grid.Columns[column].ValueType, cell.InheritedStyle);
+            gridResponseParam_CellParsing(grid, parsing);
+            if (!parsing.ParsingApplied)
+                return false;
+            grid.CancelEdit();
+            cell.Value = parsing.Value;
+            return true;
         }
         private void timer1_Tick(object sender, EventArgs e)
         {

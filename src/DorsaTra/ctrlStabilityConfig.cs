@@ -80,12 +80,22 @@ namespace DorsaTra
         /// </summary>
         private void setBindings()
         {
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, false);
             edtRate.DataBindings.Clear();
             edtDelta.DataBindings.Clear();
             edtTime.DataBindings.Clear();
             edtRate.DataBindings.Add("Text", SignalParameters, "RateToConsiderStable");
             edtDelta.DataBindings.Add("Text", SignalParameters, "DeltaToConsiderStable");
             edtTime.DataBindings.Add("Text", SignalParameters, "TimeToConsiderStable");
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, true);
+        }
+
+        /// <summary>
+        /// Mono's bindings do not follow PropertyChanged, so the boxes read a changed value again.
+        /// </summary>
+        void BoundValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            cTEXBindingParser.ReadBindings(this, sender, e);
         }
 
         protected override void Dispose(bool disposing)

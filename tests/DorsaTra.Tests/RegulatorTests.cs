@@ -227,6 +227,16 @@ namespace DorsaTra.Tests
                     window.DataBindings["Text"].WriteValue();
                     Assert.Equal(0.05f, repi.Tolerance);
                     Assert.Equal(20u, repi.PressureSensor.SignalStatistics.Window);
+                    // Each control shows what the other, or code, wrote; leaving a box keeps it.
+                    Assert.Equal(0.05f.ToString(), Find<TextBox>(repiSetup, "edtTolerance").Text);
+                    Assert.Equal("20", Find<TextBox>(setup, "edtWindow").Text);
+                    repi.PressureSensor.SignalStatistics.Alpha = 0.25;
+                    foreach (var alpha in new[] { Find<TextBox>(setup, "edtAlpha"), Find<TextBox>(repiSetup, "edtAlpha") })
+                    {
+                        Assert.Equal(0.25.ToString(), alpha.Text);
+                        alpha.DataBindings["Text"].WriteValue();
+                    }
+                    Assert.Equal(0.25, repi.PressureSensor.SignalStatistics.Alpha);
                     Assert.True(WaitFor(() => repi.PressureSensor.Stable, 5000));
                     setup.RefreshControls();
                     repiSetup.RefreshControls();

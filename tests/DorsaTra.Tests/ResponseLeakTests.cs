@@ -59,9 +59,16 @@ namespace DorsaTra.Tests
                     test.setRegulator(repi);
                     var steps = Find<DataGridView>(ctrl, "gridResponseParam");
                     Assert.True(Pump(() => steps.Rows.Count >= 4, 1000));
-                    // Mono's grid never raises CellParsing, so steps are set here rather than typed in bar.
-                    test.TestParameters[1].testPressure = 300000;
-                    test.TestParameters[1].maxTime = 300;
+                    // Typed as a user does: the pressure in bar, the time in seconds.
+                    foreach (var (property, text) in new[] { ("testPressure", "3"), ("maxTime", "0.3") })
+                    {
+                        steps.CurrentCell = Cell(steps, 1, property);
+                        steps.BeginEdit(true);
+                        steps.EditingControl.Text = text;
+                        steps.EndEdit();
+                    }
+                    Assert.Equal(300000f, test.TestParameters[1].testPressure);
+                    Assert.Equal(300, test.TestParameters[1].maxTime);
                     test.TestParameters.RemoveAt(3);
                     test.TestParameters.RemoveAt(2);
 
@@ -136,6 +143,12 @@ namespace DorsaTra.Tests
                 delta.Text = 2.5.ToString();
                 delta.DataBindings[0].WriteValue();
                 Assert.Equal(2.5, signal.DeltaToConsiderStable);
+                // A value set in code shows, and leaving the box keeps it.
+                signal.TimeToConsiderStable = 1234;
+                var time = Find<TextBox>(ctrl, "edtTime");
+                Assert.Equal("1234", time.Text);
+                time.DataBindings[0].WriteValue();
+                Assert.Equal(1234u, signal.TimeToConsiderStable);
                 // A new object is bound in place of the old one.
                 ctrl.SignalParameters = new cSignalParameters { TimeToConsiderStable = 500 };
                 Assert.Equal("500", Find<TextBox>(ctrl, "edtTime").Text);
