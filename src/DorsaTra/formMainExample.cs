@@ -134,14 +134,14 @@ namespace DorsaTra
 
 		void reloadChart()
 		{
-			// The sampling timer is paused while the series is rebuilt, and it is put back to its
-			// earlier state afterwards.
 			// Reviewed tests (the series after the empty first one) are drawn again instead.
 			if (Grafico.Series.Count > 1)
 			{
 				dataGridTests_SelectionChanged(dataGridTests, EventArgs.Empty);
 				return;
 			}
+			// The sampling timer is paused while the series is rebuilt, and it is put back to its
+			// earlier state afterwards.
 			bool autoChartRunning = timer1.Enabled;
 			timer1.Enabled = false;
 			//Scale setup ranges.
