@@ -36,7 +36,7 @@ namespace DorsaTra
 
         static IEnumerable<Binding> Bindings(Control parent)
         {
-            return parent.Controls.Cast<Control>().SelectMany(c => c.DataBindings.Cast<Binding>().Concat(Bindings(c))).ToList();
+            return parent.Controls.Cast<Control>().SelectMany(c => c.DataBindings.Cast<Binding>().Concat(Bindings(c)));
         }
     
     

@@ -97,9 +97,7 @@ namespace DorsaTra
 
         }
 
-        /// <summary>
-        /// Mono's bindings do not follow PropertyChanged, so the boxes read a changed value again.
-        /// </summary>
+        // Mono's bindings do not follow PropertyChanged: a box reads a changed value again.
         void BoundValueChanged(object sender, PropertyChangedEventArgs e)
         {
             cTEXBindingParser.ReadBindings(this, sender, e);

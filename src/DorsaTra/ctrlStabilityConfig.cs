@@ -90,9 +90,7 @@ namespace DorsaTra
             cTEXBindingParser.FollowBindings(this, BoundValueChanged, true);
         }
 
-        /// <summary>
-        /// Mono's bindings do not follow PropertyChanged, so the boxes read a changed value again.
-        /// </summary>
+        // Mono's bindings do not follow PropertyChanged: a box reads a changed value again.
         void BoundValueChanged(object sender, PropertyChangedEventArgs e)
         {
             cTEXBindingParser.ReadBindings(this, sender, e);

@@ -93,6 +93,7 @@ namespace DorsaTra
 
         private void updateBindings()
         {
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, false);
             edtTCold.DataBindings.Clear();
             edtZeroCold.DataBindings.Clear();
             edtSpanCold.DataBindings.Clear();
@@ -110,14 +111,13 @@ namespace DorsaTra
             edtSpanHot.DataBindings.Add("Text", THCompProperties, "SpanHot");
             edtCoefA.DataBindings.Add("Text", THCompProperties, "coefA");
             edtCoefB.DataBindings.Add("Text", THCompProperties, "coefB");
-            // Mono's bindings do not follow PropertyChanged, so the boxes read the captured values
-            // and the coefficients again when they change.
-            THCompProperties.PropertyChanged += (s, e) =>
-            {
-                foreach (TextBox edt in new[] { edtTCold, edtZeroCold, edtSpanCold, edtTHot, edtZeroHot, edtSpanHot, edtCoefA, edtCoefB })
-                    foreach (Binding b in edt.DataBindings)
-                        b.ReadValue();
-            };
+            cTEXBindingParser.FollowBindings(this, BoundValueChanged, true);
+        }
+
+        // Mono's bindings do not follow PropertyChanged: a box reads a changed value again.
+        void BoundValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            cTEXBindingParser.ReadBindings(this, sender, e);
         }
 
         /// <summary>

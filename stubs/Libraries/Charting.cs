@@ -197,7 +197,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		static string Label(Axis axis, double v, double step)
 		{
 			int decimals = 0;
-			while (decimals < 15 && Math.Abs(step * Math.Pow(10, decimals) - Math.Round(step * Math.Pow(10, decimals))) > 1e-6 * step * Math.Pow(10, decimals))
+			for (double s = step; decimals < 15 && Math.Abs(s - Math.Round(s)) > 1e-6 * s; s *= 10)
 				decimals++;
 			return string.IsNullOrEmpty(axis.LabelStyle.Format) ? v.ToString("F" + decimals) : v.ToString(axis.LabelStyle.Format);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -8,17 +7,12 @@ using System.Windows.Forms.DataVisualization.Charting;
 using DorsaTra;
 using QuadraticInterpolation;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
 	public class ChartTests
 	{
-		static void Pump(int ms)
-		{
-			var sw = Stopwatch.StartNew();
-			while (sw.ElapsedMilliseconds < ms) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
-		}
-
 		/// <summary>Counts the chart's drawn pixels close to the given colour.</summary>
 		static int Pixels(Chart chart, Color c)
 		{
@@ -52,7 +46,7 @@ namespace DorsaTra.Tests
 			using (var form = new cCurveChart())
 			{
 				form.Show(props, adjusted, parameters, "Local");
-				Pump(300);
+				Pump(() => false, 300);
 				var chart = form.Controls.OfType<Chart>().Single();
 				var points = chart.Series["serieAjustedPoints"].Points;
 				Assert.Equal(5, points.Count);
@@ -64,7 +58,7 @@ namespace DorsaTra.Tests
 				Assert.True(Pixels(chart, Color.Blue) > 10);
 
 				parameters.PressureUnit = ePressureUnits.ePUNIT_BAR;
-				Pump(100);
+				Pump(() => false, 100);
 				Assert.Equal(5, points.Count);
 				Assert.Equal(1.0, points[4].YValues[0], 6);
 				Assert.Equal("Pressão [bar]", chart.ChartAreas[0].AxisY.Title);
@@ -83,7 +77,7 @@ namespace DorsaTra.Tests
 			using (var form = new cCalChart())
 			{
 				form.Show(new cREPiTEXNetSensorProperties(), calibrated, parameters, "Local");
-				Pump(300);
+				Pump(() => false, 300);
 				var chart = form.Controls.OfType<Chart>().Single();
 				var readings = chart.Series["serieCalPoints"].Points;
 				var errors = chart.Series["serieError"].Points;
@@ -95,7 +89,7 @@ namespace DorsaTra.Tests
 				Assert.True(Pixels(chart, Color.Red) > 50);
 
 				parameters.PressureUnit = ePressureUnits.ePUNIT_BAR;
-				Pump(100);
+				Pump(() => false, 100);
 				Assert.Equal(1.002, readings[4].YValues[0], 6);
 				Assert.Equal(0.2, errors[4].YValues[0], 4);
 				Assert.Equal("Pressão [bar]", chart.ChartAreas[0].AxisY.Title);

@@ -9,8 +9,6 @@ namespace DorsaTra.Tests
 {
     public class FlowTests
     {
-        // Generous: each driver's never-ending task waits for a pool thread, which comes slowly
-        // once earlier tests' drivers hold many.
         [Fact]
         public void AlicatReadsLiveValuesAndAcknowledgesCommands()
         {

@@ -1,14 +1,13 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 using Devices;
 using FCManometer;
 using Xunit;
+using static DorsaTra.Tests.PtyPair;
 
 namespace DorsaTra.Tests
 {
@@ -20,19 +19,6 @@ namespace DorsaTra.Tests
 
         static void Call(object o, string method, params object[] args) =>
             o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-
-        /// <summary>Runs the form's message loop (timers, marshalled events) until the condition holds.</summary>
-        static bool Pump(Func<bool> condition, int ms = 10000)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (clock.ElapsedMilliseconds > ms) return false;
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return true;
-        }
 
         /// <summary>A shown main window started in an empty folder (its config.xml lives there).</summary>
         static void WithForm(Action<formMainExample> body, string folder = null)

@@ -41,6 +41,10 @@ namespace DorsaTra.Tests
             return true;
         }
 
+        /// <summary>WaitFor that also runs the message loop (form timers, marshalled events).</summary>
+        public static bool Pump(Func<bool> condition, int ms = 10000) =>
+            WaitFor(() => { System.Windows.Forms.Application.DoEvents(); return condition(); }, ms);
+
         /// <summary>A cREPiTEXNet driver connected to the stand-in on this pair.</summary>
         public static cREPiTEXNet Connected(PtyPair pty)
         {
