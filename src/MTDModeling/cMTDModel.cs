@@ -46,7 +46,7 @@ namespace MTDModeling
     /// <summary>
     /// Zero-based offsets, one less than the one-based positions in the table above.
     /// </summary>
-    const int RANGE_INDEX = 4;
+    const int RANGE_INDEX = 3;
     const int RANGE_LEN = 3;
     const int CONEXAO_INDEX = 8;
     const int CONEXAO_LEN = 1;
@@ -107,9 +107,9 @@ namespace MTDModeling
         idStandarizacao = model.Substring(STANDARIZACAO_INDEX, STANDARIZACAO_LEN);
         idInterfaceComunicacao = model.Substring(INTERFACE_INDEX, INTERFACE_LEN);
         codigoEspecial = model.Substring(ESPECIAL_INDEX, ESPECIAL_LEN);
-        // Two significant digits read as d.d times ten to the third digit: "153" gives 1.5 * 10^3
-        // = 1500.
-        Range = (Double.Parse(idRange.Substring(0, 2)) / 10.0) * Math.Pow(10.0, Double.Parse(idRange.Substring(2, 1)));
+        // Two significant digits followed by as many zeros as the third digit: "153" gives 15 * 10^3
+        // = 15000.
+        Range = Double.Parse(idRange.Substring(0, 2)) * Math.Pow(10.0, Double.Parse(idRange.Substring(2, 1)));
         idxTipoConexao = cMTDModeling.TipoConexao.Index(idTipoConexao);
         idxPressaoMaxima = cMTDModeling.PressaoMaxima.Index(idPressaoMaxima);
         idxSentidoFluxo = cMTDModeling.SentidoFluxo.Index(idSentidoFluxo);
@@ -138,7 +138,7 @@ namespace MTDModeling
       // Anchored only at the start, so longer codes pass and only the first 17 characters are
       // checked, while setModel reads 18 characters from index 0, so a 17-character match makes
       // its last Substring throw. The comma inside the class is allowed as a literal character.
-      System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(@"^FT[0-9]{5}/[A-F,0-9]{10}");
+      System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(@"^FT[0-9]{4}/[A-F,0-9]{10}");
 
       return re.IsMatch(smodel);
     }

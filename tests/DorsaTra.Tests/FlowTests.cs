@@ -87,14 +87,15 @@ namespace DorsaTra.Tests
         public void MTDModelCodesAreDecodedAndInvalidOnesRejected()
         {
             var model = new MTDModeling.cMTDModel();
-            Assert.True(model.setModel("FT00153/2101B23000"));
-            Assert.Equal(1500.0, model.getRange(), 6);
+            // Range "153" (positions 4-6) is 15 followed by 3 zeros; the separator is at position 7.
+            Assert.True(model.setModel("FT0153/02101B23000"));
+            Assert.Equal(15000.0, model.getRange(), 6);
             Assert.Equal(20.0, model.getTemperaturaDeStandarizacao());
             Assert.Equal(MTDModeling.cMTDModeling.eInterfaceComunicacao.eRS232_TEXNET, model.getInterfaceComunicacao());
 
-            Assert.False(model.setModel("FT0015/2101B23000"));
-            Assert.False(MTDModeling.cMTDModel.isModelValid("FT00153-2101B23000"));
-            Assert.Equal(1500.0, model.getRange(), 6);
+            Assert.False(model.setModel("FT00153/2101B23000"));
+            Assert.False(MTDModeling.cMTDModel.isModelValid("FT0153-02101B23000"));
+            Assert.Equal(15000.0, model.getRange(), 6);
         }
 
         [Fact]
