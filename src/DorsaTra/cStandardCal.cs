@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using MathNet.Numerics.Interpolation;
 
@@ -44,6 +45,15 @@ namespace DorsaTra
             _calDate = DateTime.Today;
             _expDate = DateTime.Today;
             _description = "";
+            updateCompensationCurve();
+        }
+        /// <summary>
+        /// Deserialization skips the constructor: the list handler and the curve are restored here.
+        /// </summary>
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _calPoints.ListChanged += _calPoints_ListChanged;
             updateCompensationCurve();
         }
         private void _calPoints_ListChanged(object sender, ListChangedEventArgs e)

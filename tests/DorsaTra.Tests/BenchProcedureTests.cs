@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Devices;
 using UsbRelayNet.RelayLib;
@@ -239,6 +241,15 @@ namespace DorsaTra.Tests
             Assert.Equal(0.1, standard.getError(150), 9);
             standard.CalPoints[2].Error = 0.5;   // an edited certificate point reshapes the curve
             Assert.Equal(0.4, standard.getError(150), 9);
+
+            // A standard saved and read back keeps its curve and follows new points.
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, standard);
+            stream.Position = 0;
+            var restored = (cStandardCal)new BinaryFormatter().Deserialize(stream);
+            Assert.Equal(0.4, restored.getError(150), 9);
+            restored.CalPoints.Add(new cCalPoint { Value = 300, Error = 1.5 });
+            Assert.Equal(1.0, restored.getError(250), 9);
         }
     }
 }
