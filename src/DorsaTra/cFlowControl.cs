@@ -184,6 +184,12 @@ namespace DorsaTra
 
         public void go()
         {
+            // After pause the regulator runs again at the settled pressure; after stop the settled
+            // pressure is 0 and setFlow sends a fresh one.
+            if (FlowState == eFlowState.eIdle && SettledPressure != 0 && REPi != null)
+            {
+                REPi.Go();
+            }
             FlowState = eFlowState.eWaitStable;
             setFlow(Setpoint);
         }

@@ -193,6 +193,30 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
+        public void FlowControlRunsThePausedRegulatorAgainOnGo()
+        {
+            using (var repiPty = new PtyPair(40))
+            using (var meterPty = new PtyPair(41))
+            using (var repiDevice = new REPiStandIn())
+            using (var meterDevice = new SensirionStandIn { Raw = 10 * 1232 })
+            {
+                var flowControl = StartFlowControl(repiPty, repiDevice, meterPty, meterDevice, out var repi, out var meter);
+                try
+                {
+                    flowControl.setFlow(10);
+                    flowControl.go();
+                    Assert.True(WaitFor(() => repiDevice.Setpoint == 100 && repiDevice.Running));
+                    flowControl.pause();
+                    Assert.True(WaitFor(() => repiDevice.Paused));
+                    flowControl.go();
+                    Assert.True(WaitFor(() => !repiDevice.Paused && repiDevice.Running), "the regulator stays paused");
+                    Assert.Equal(100, repiDevice.Setpoint);
+                }
+                finally { repi.Disconnect(); meter.disconnect(); }
+            }
+        }
+
+        [Fact]
         public void MTDConnectsReadsAndKeepsWhatIsWritten()
         {
             using (var pty = new PtyPair(38))
