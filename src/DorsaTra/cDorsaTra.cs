@@ -928,7 +928,16 @@ namespace DorsaTra
                         }
                         break;
                     case eCommunicationMSatate.ePOLLING:
-                        communicationPoll();
+                        try
+                        {
+                            communicationPoll();
+                        }
+                        catch (Exception)
+                        {
+                            // A read that fails (device unplugged) reopens the port through setup.
+                            bError = true;
+                            commRetry = 0;
+                        }
                         if (commRetry == 0)
                         {
                             CommState = eCommunicationMSatate.eSETUP;

@@ -308,6 +308,31 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
+        public void MF700ReadsAgainOnceItsDeviceIsPluggedBackIn()
+        {
+            var mf700 = new cMF700();
+            using (var pty = new PtyPair(39))
+            using (var device = new MF700StandIn())
+            {
+                device.Start(pty.DevicePort);
+                mf700.setSerialPort(pty.ProgramPort);
+                mf700.init();
+                Assert.True(WaitFor(() => !mf700.Error() && Math.Abs(mf700.getValue() - 12.345) < 1e-3));
+            }   // unplugged: the cable and the device go while the meter polls
+            try
+            {
+                Assert.True(WaitFor(() => mf700.Error()));
+                using (var pty = new PtyPair(39))
+                using (var device = new MF700StandIn { Flow = 2.5 })
+                {
+                    device.Start(pty.DevicePort);
+                    Assert.True(WaitFor(() => !mf700.Error() && Math.Abs(mf700.getValue() - 2.5) < 1e-3), "flow " + mf700.getValue());
+                }
+            }
+            finally { mf700.disconnect(); }
+        }
+
+        [Fact]
         public void MF700MovesToAnotherPortWhileConnected()
         {
             using (var first = new PtyPair(30))
