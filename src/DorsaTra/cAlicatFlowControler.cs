@@ -329,7 +329,17 @@ namespace DorsaTra
                         break;
 
                     case eCommunicationMSatate.ePOLLING:
-                        communicationPoll();
+                        // A failed read or write (an unplugged adapter) counts as three failed
+                        // exchanges, and the link reads as in error until a reading parses again.
+                        try
+                        {
+                            communicationPoll();
+                        }
+                        catch
+                        {
+                            bError = true;
+                            commRetry = 0;
+                        }
                         // Three failed exchanges in a row send the link back to setup, which with
                         // auto-detect moves on to the next port.
                         if (commRetry == 0)

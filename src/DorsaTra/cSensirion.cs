@@ -137,6 +137,10 @@ namespace DorsaTra
                 int rxByte = -1;
 
                 if(TheSerialPort.IsOpen){
+                    // A port closed by another thread, or an unplugged adapter, throws here; the
+                    // task goes on, so readings resume after the next connect.
+                    try
+                    {
 					do
 					{
 						if (TheSerialPort.BytesToRead > 0)
@@ -208,6 +212,8 @@ namespace DorsaTra
 						}
 
 					} while (rxByte >= 0 && TheSerialPort.IsOpen);
+                    }
+                    catch { }
 				}
                 System.Threading.Thread.Sleep(10);
             }

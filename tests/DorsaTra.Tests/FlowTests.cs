@@ -65,6 +65,32 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
+        public void AlicatReconnectsAfterItsAdapterIsUnplugged()
+        {
+            var first = new PtyPair(31);
+            using (var device1 = new AlicatStandIn())
+            {
+                device1.Start(first.DevicePort);
+                var alicat = new cAlicatFlowControler();
+                alicat.setSerialPort(first.ProgramPort);
+                alicat.init();
+                try
+                {
+                    Assert.True(WaitFor(() => !alicat.Error() && Math.Abs(alicat.getValue() - 480) < 0.5));
+                    first.Dispose();   // the cable goes: reads fail
+                    Assert.True(WaitFor(() => alicat.Error()));
+                    using (var second = new PtyPair(31))
+                    using (var device2 = new AlicatStandIn { MassFlow = 0.9 })
+                    {
+                        device2.Start(second.DevicePort);
+                        Assert.True(WaitFor(() => !alicat.Error() && Math.Abs(alicat.getValue() - 900) < 0.5), "flow " + alicat.getValue());
+                    }
+                }
+                finally { alicat.disconnect(); first.Dispose(); }
+            }
+        }
+
+        [Fact]
         public void SensirionReadsLiveFlowFromItsStream()
         {
             using (var pty = new PtyPair(33))
@@ -80,6 +106,33 @@ namespace DorsaTra.Tests
                     Assert.True(WaitFor(() => Math.Abs(sensirion.getValue() - 2.0) < 1e-6), "flow " + sensirion.getValue());
                 }
                 finally { sensirion.disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void SensirionReadsAgainAfterItsAdapterIsUnplugged()
+        {
+            var first = new PtyPair(33);
+            using (var device1 = new SensirionStandIn())
+            {
+                device1.Start(first.DevicePort, 19200);
+                var sensirion = new cSensirion();
+                sensirion.setSerialPort(first.ProgramPort);
+                sensirion.init();
+                try
+                {
+                    Assert.True(WaitFor(() => Math.Abs(sensirion.getValue() - 2.0) < 1e-6));
+                    first.Dispose();   // the cable goes: the reader, polling every 10 ms, meets failing reads
+                    Thread.Sleep(100);
+                    using (var second = new PtyPair(33))
+                    using (var device2 = new SensirionStandIn { Raw = 3 * 1232 })
+                    {
+                        device2.Start(second.DevicePort, 19200);
+                        sensirion.connect();
+                        Assert.True(WaitFor(() => Math.Abs(sensirion.getValue() - 3.0) < 1e-6), "flow " + sensirion.getValue());
+                    }
+                }
+                finally { sensirion.disconnect(); first.Dispose(); }
             }
         }
 
