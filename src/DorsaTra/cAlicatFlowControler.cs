@@ -569,21 +569,21 @@ namespace DorsaTra
                                         switch (OtherRequest)
                                         {
                                             case eOtherRequest.eSET_FLOW:
-                                                requestFlags &= ~FLAG_SET_FLOW;
+                                                lock (requestLock) requestFlags &= ~FLAG_SET_FLOW;
                                                 break;
 
                                             case eOtherRequest.eGO:
-                                                requestFlags &= ~FLAG_GO;
+                                                lock (requestLock) requestFlags &= ~FLAG_GO;
                                                 Regulating = true;
                                                 break;
 
                                             case eOtherRequest.ePAUSE:
-                                                requestFlags &= ~FLAG_PAUSE;
+                                                lock (requestLock) requestFlags &= ~FLAG_PAUSE;
                                                 Regulating = false;
                                                 break;
 
                                             case eOtherRequest.eSTOP:
-                                                requestFlags &= ~FLAG_STOP;
+                                                lock (requestLock) requestFlags &= ~FLAG_STOP;
                                                 Regulating = false;
                                                 break;
                                         }
@@ -632,7 +632,7 @@ namespace DorsaTra
                 }
             }
             flowToSet = flow;
-            requestFlags |= FLAG_SET_FLOW;
+            lock (requestLock) requestFlags |= FLAG_SET_FLOW;
 
             RequestTimer.Restart();
         }
@@ -649,7 +649,7 @@ namespace DorsaTra
                     Thread.Sleep(10);
                 }
             }
-            requestFlags |= FLAG_GO;
+            lock (requestLock) requestFlags |= FLAG_GO;
 
             RequestTimer.Restart();
         }
@@ -665,7 +665,7 @@ namespace DorsaTra
                     Thread.Sleep(10);
                 }
             }
-            requestFlags |= FLAG_PAUSE;
+            lock (requestLock) requestFlags |= FLAG_PAUSE;
 
             RequestTimer.Restart();
         }
@@ -681,7 +681,7 @@ namespace DorsaTra
                     Thread.Sleep(10);
                 }
             }
-            requestFlags |= FLAG_STOP;
+            lock (requestLock) requestFlags |= FLAG_STOP;
 
             RequestTimer.Restart();
         }
@@ -761,6 +761,8 @@ namespace DorsaTra
         }
 
         private uint requestFlags;
+        // Callers set flags while the task clears them: each change is made under this lock.
+        private readonly object requestLock = new object();
         private const uint FLAG_SET_FLOW = 1;
         private const uint FLAG_GO = 2;
         private const uint FLAG_PAUSE = 4;
