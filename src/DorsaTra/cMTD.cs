@@ -316,7 +316,7 @@ namespace DorsaTra
                         {
                             if (!TheSerialPort.IsOpen)
                             {
-                                Task.Delay(200);
+                                Task.Delay(200).Wait();
                                 try
                                 {
                                     TheSerialPort.BaudRate = 19200;
@@ -560,10 +560,15 @@ namespace DorsaTra
                     case eRequestMState.eUSER_REQUEST:
                         // The eWAITTING status tells the caller that its request has gone out.
                         // From here only this loop may change NewRequest until the status becomes
-                        // eSUCCESS or eFAIL.
-                        TexNET.sendRequest(NewRequest.Opcode, NewRequest.Msg);
-                        RequestStatus = eRequestStatus.eWAITTING;
-                        RequestMState = eRequestMState.eUSER_ANSWER;
+                        // eSUCCESS or eFAIL. A request already failed (the link dropped since it
+                        // was taken) is not sent.
+                        if (RequestStatus == eRequestStatus.eNEW_REQUEST)
+                        {
+                            TexNET.sendRequest(NewRequest.Opcode, NewRequest.Msg);
+                            RequestStatus = eRequestStatus.eWAITTING;
+                            RequestMState = eRequestMState.eUSER_ANSWER;
+                        }
+                        else RequestMState = eRequestMState.eFLOW;
                         break;
                     case eRequestMState.eUSER_ANSWER:
                         if (!TexNET.isWaitingAnswer())
