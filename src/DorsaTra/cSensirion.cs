@@ -53,7 +53,7 @@ namespace DorsaTra
 
         public override bool Error()
         {
-            return false;
+            return !isConnected();
         }
 
         public override void setSerialPort(String comName)
