@@ -367,12 +367,12 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Has no effect while a test is running. A new run clears the previous results and stops
-        /// the regulator before the zero wait begins.
+        /// Has no effect while a test is running or when no step is configured. A new run clears
+        /// the previous results and stops the regulator before the zero wait begins.
         /// </summary>
         public void start()
         {
-            if (!testIsRunning())
+            if (!testIsRunning() && TestParameters.Count > 0)
             {
                 TestResults.Clear();
                 parameterIdx = 0;
@@ -386,6 +386,7 @@ namespace DorsaTra
         {
             if (testIsRunning())
             {
+                Regulator.Stop();
                 ResponsetestState = eResponsetestState.eIDLE;
                 testTimer.Stop();
             }
@@ -454,6 +455,13 @@ namespace DorsaTra
                     stabTimer.Stop();
                 }
             }
+            // A step still outside the band when its time budget runs out ends there and fails.
+            if (ResponsetestState == eResponsetestState.eREGULATING && testTimer.ElapsedMilliseconds > TestParameters[parameterIdx].maxTime)
+            {
+                timeToSetpoint = testTimer.ElapsedMilliseconds;
+                timeToStab = 0;
+                testEnd();
+            }
         }
 
         private void updatePeak(float currentPressure)
@@ -517,7 +525,8 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Adds up the time the pressure spends outside setpoint ± tolerance. The step ends once
+        /// Counts the settling time: from the overshoot until the pressure last enters setpoint ±
+        /// tolerance, so a stay inside the band that it leaves again counts too. The step ends once
         /// the pressure has stayed inside the band for a continuous 5000 ms.
         /// </summary>
         private void waitStabStep()

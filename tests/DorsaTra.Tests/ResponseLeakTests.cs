@@ -47,14 +47,14 @@ namespace DorsaTra.Tests
                     var steps = Find<DataGridView>(ctrl, "gridResponseParam");
                     Assert.True(Pump(() => steps.Rows.Count >= 4, 1000));
                     // Typed as a user does: the pressure in bar, the time in seconds.
-                    foreach (var (property, text) in new[] { ("testPressure", "3"), ("maxTime", "0.3") })
+                    foreach (var (property, text) in new[] { ("testPressure", "8"), ("maxTime", "0.3") })
                     {
                         steps.CurrentCell = Cell(steps, 1, property);
                         steps.BeginEdit(true);
                         steps.EditingControl.Text = text;
                         steps.EndEdit();
                     }
-                    Assert.Equal(300000f, test.TestParameters[1].testPressure);
+                    Assert.Equal(800000f, test.TestParameters[1].testPressure);
                     Assert.Equal(300, test.TestParameters[1].maxTime);
                     test.TestParameters.RemoveAt(3);
                     test.TestParameters.RemoveAt(2);
@@ -68,8 +68,8 @@ namespace DorsaTra.Tests
                     // 0 -> 100 kPa at 250 kPa/s: in band (> 99 kPa) after ~0.4 s, within 2 s.
                     Assert.InRange(test.TestResults[0].regulationTime, 200, 2000);
                     Assert.InRange(test.TestResults[0].peakPressure, 99000f, 102000f);
-                    // 100 -> 300 kPa takes ~0.8 s, over the 0.3 s limit.
-                    Assert.InRange(test.TestResults[1].regulationTime, 400, 2000);
+                    // 100 -> 800 kPa takes about 2 s: the step ends at its 0.3 s limit.
+                    Assert.InRange(test.TestResults[1].regulationTime, 300, 1000);
                     Assert.True(Pump(() => !device.Running, 2000));
 
                     Pump(() => false, 100);
@@ -77,8 +77,33 @@ namespace DorsaTra.Tests
                     Assert.Equal("REPROVADO", status.Text);
                     Assert.Equal(Color.Red.ToArgb(), status.BackColor.ToArgb());
                     var results = Find<DataGridView>(ctrl, "gridResponseResult");
-                    Assert.Equal("3.000 bar", Cell(results, 1, "testPressure").FormattedValue.ToString().Trim());
+                    Assert.Equal("8.000 bar", Cell(results, 1, "testPressure").FormattedValue.ToString().Trim());
                     Assert.Equal("0.300 s", Cell(results, 1, "maxTime").FormattedValue.ToString());
+                }
+                finally { repi.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void ResponseTestNeedsAStepAndAStopStopsTheRegulator()
+        {
+            using (var pty = new PtyPair(62))
+            using (var device = new REPiStandIn())
+            {
+                device.Start(pty.DevicePort, 9600);
+                var repi = ConnectedREPi(pty);
+                try
+                {
+                    var test = new cREPiResponseTest();
+                    test.setRegulator(repi);
+                    test.start();
+                    Assert.False(test.testIsRunning());
+
+                    test.TestParameters.Add(new cREPiResponseTestParameters(300000, 5000, 2000, 1000));
+                    test.start();
+                    Assert.True(Pump(() => { test.poll(); return test.ResponsetestState == eResponsetestState.eREGULATING && device.Running; }, 10000));
+                    test.stop();
+                    Assert.True(Pump(() => !device.Running, 2000));
                 }
                 finally { repi.Disconnect(); }
             }
