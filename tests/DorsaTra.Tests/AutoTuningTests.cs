@@ -37,9 +37,12 @@ namespace DorsaTra.Tests
                     Assert.Equal((ushort)1300, meter.minVQPulseMeasuredBleed);
                     Assert.True(WaitFor(() => meter.StepLog.Last().Value == "Concluido. Tempo mínimo de válvula de bleed: 1300us"));
 
+                    // Stopped while the regulator runs toward full scale: the run ends with it stopped.
                     Assert.True(meter.start(driver, false));
+                    Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eCHECKING_RESPONSE && device.State == REPiTEXNetStandIn.eState.Running));
                     Assert.True(meter.stop());
                     Assert.True(WaitFor(() => meter.getState() == cVQResponseMeter.eVQResponseState.eIDLE && meter.StepLog.Last().Value == "Análise interrompida"));
+                    Assert.Equal(REPiTEXNetStandIn.eState.Stopped, device.State);
                 }
                 finally { valve = false; driver.Disconnect(); }
             }
@@ -67,9 +70,10 @@ namespace DorsaTra.Tests
                     Assert.Equal(1, device.Autotuning[9]);
 
                     Assert.True(meter.start(driver));
-                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eCHECKING_NOISE));
+                    Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eCHECKING_NOISE && device.State == REPiTEXNetStandIn.eState.Running));
                     Assert.True(meter.stop());
                     Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eIDLE));
+                    Assert.Equal(REPiTEXNetStandIn.eState.Stopped, device.State);
                     Assert.True(meter.start(driver));
                     Assert.True(WaitFor(() => meter.getState() == eNoiseMeterState.eDONE));
                 }

@@ -9,8 +9,8 @@ namespace DorsaTra.AutoTunning
     partial class cNoiseMeter
     {
         /// <summary>
-        /// Returns false while a measurement is running. Otherwise it starts a new polling task
-        /// from eSTART.
+        /// Returns false while a measurement is running. Otherwise it waits for the old task to
+        /// leave its last 10 ms sleep and starts a new polling task from eSTART.
         /// </summary>
         public bool start(cREPiTEXNet REPiTEXNet)
         {
@@ -18,6 +18,8 @@ namespace DorsaTra.AutoTunning
             {
                 return false;
             }
+            if (TheTask != null)
+                TheTask.Wait();
             REPi = REPiTEXNet;
             needStop = false;
             NoiseMeterState = eNoiseMeterState.eSTART;
@@ -56,9 +58,11 @@ namespace DorsaTra.AutoTunning
                 }
                 System.Threading.Thread.Sleep(10);
             }
-            // A stop request ends in IDLE and clears the flag, so start() can be called again.
+            // A stop request stops the regulator, ends in IDLE and clears the flag, so start() can
+            // be called again.
             if (needStop)
             {
+                REPi.regulatorStop();
                 NoiseMeterState = eNoiseMeterState.eIDLE;
                 needStop = false;
             }

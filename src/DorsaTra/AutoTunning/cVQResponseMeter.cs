@@ -119,10 +119,11 @@ namespace DorsaTra.AutoTunning
                 }
                 System.Threading.Thread.Sleep(10);
             }
-            // A stop request ends in IDLE rather than ERROR and clears the flag, so start() can be
-            // called again right away.
+            // A stop request stops the regulator, ends in IDLE rather than ERROR and clears the
+            // flag, so start() can be called again right away.
             if (needStop)
             {
+                REPi.regulatorStop();
                 VQResponseState = eVQResponseState.eIDLE;
                 needStop = false;
                 StepLog.Add(new StringValue("Análise interrompida"));
@@ -145,8 +146,8 @@ namespace DorsaTra.AutoTunning
         }
 
         /// <summary>
-        /// Returns false while a run is active. Otherwise it stores the link and the vacuum mode
-        /// and starts a new polling task; the old task has already ended because it left its loop.
+        /// Returns false while a run is active. Otherwise it waits for the old task to leave its
+        /// last 10 ms sleep, stores the link and the vacuum mode and starts a new polling task.
         /// </summary>
         public bool start(cREPiTEXNet REPiTEXNet, bool bVaccum)
         {
@@ -156,6 +157,8 @@ namespace DorsaTra.AutoTunning
             {
                 return false;
             }
+            if (TheTask != null)
+                TheTask.Wait();
             isVaccum = bVaccum;
             REPi = REPiTEXNet;
             needStop = false;
@@ -269,6 +272,7 @@ namespace DorsaTra.AutoTunning
                     else
                     {
                         VQResponseState = eVQResponseState.eERROR;
+                        StepLog.Add(new StringValue("Erro. Tempo mínimo de válvula superior a 10000us "));
                     }
 
                 }
