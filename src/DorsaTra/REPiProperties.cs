@@ -284,6 +284,8 @@ namespace DorsaTra
         System.Diagnostics.Stopwatch testTimer;
         float refPressure;
         private System.Threading.Tasks.Task LeakTestTask;
+        // Held by a step and by stop(), so a stop never falls inside a step that then overwrites it.
+        private readonly object stepLock = new object();
 
         public cREPiLeakTest()
         {
@@ -385,6 +387,9 @@ namespace DorsaTra
             // time.
             if (!testIsRunning())
             {
+                // The old task may still be in its 10 ms delay after a stop.
+                if (LeakTestTask != null)
+                    LeakTestTask.Wait();
                 // Writing the values back into TestParameters raises PropertyChanged from this
                 // thread.
                 start(TestParameters.testPressure,  TestParameters.fillTime, TestParameters.stabTime, TestParameters.measureTime, TestParameters.tolerance);
@@ -408,7 +413,8 @@ namespace DorsaTra
                     _pressure = Regulator.PressureSensor.Pressure;
                 }
 
-                runTest();
+                lock (stepLock)
+                    runTest();
 
                 if (testIsRunning())
                 {
@@ -454,18 +460,21 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Sets the state to idle without calling the regulator. The task sees the idle state on
-        /// its next pass and exits.
+        /// Waits for a step in progress, then sets the state to idle without calling the regulator.
+        /// The task sees the idle state on its next pass and exits.
         /// </summary>
         public void stop()
         {
-            if (testIsRunning())
+            lock (stepLock)
             {
-                // reset state
-                LeaktestState = eLeaktestState.eIDLE;
+                if (testIsRunning())
+                {
+                    // reset state
+                    LeaktestState = eLeaktestState.eIDLE;
 
-                // stop timer
-                testTimer.Stop();
+                    // stop timer
+                    testTimer.Stop();
+                }
             }
         }
 
