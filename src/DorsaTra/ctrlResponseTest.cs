@@ -112,6 +112,7 @@ namespace DorsaTra
             }
             else
             {
+                lblStatus.BackColor = Color.Transparent;
                 lblStatus.Text = "";
             }
         }
@@ -272,6 +273,9 @@ namespace DorsaTra
             {
                 components.Dispose();
             }
+            // The configuration may outlive this control (setConfiguration), so the handler leaves it.
+            if (disposing)
+                ConfigParameters.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(ConfigParameters_PropertyChanged);
             base.Dispose(disposing);
         }
 
