@@ -460,8 +460,8 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Waits for a step in progress, then sets the state to idle without calling the regulator.
-        /// The task sees the idle state on its next pass and exits.
+        /// Waits for a step in progress, then stops the regulator and sets the state to idle. The
+        /// task sees the idle state on its next pass and exits.
         /// </summary>
         public void stop()
         {
@@ -469,6 +469,8 @@ namespace DorsaTra
             {
                 if (testIsRunning())
                 {
+                    Regulator.Stop();
+
                     // reset state
                     LeaktestState = eLeaktestState.eIDLE;
 

@@ -131,6 +131,12 @@ namespace DorsaTra.Tests
                     test.start();
                     Assert.True(Pump(() => !test.testIsRunning(), 6000));
                     Assert.Equal(eLeaktestState.eREPROVED_LEAK_BLEED, test.LeaktestState);
+
+                    // A stop while filling stops the regulator.
+                    test.start();
+                    Assert.True(Pump(() => device.Running, 2000));
+                    test.stop();
+                    Assert.True(Pump(() => !device.Running, 2000));
                 }
                 finally { repi.Disconnect(); }
             }
