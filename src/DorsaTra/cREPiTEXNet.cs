@@ -405,6 +405,11 @@ namespace DorsaTra {
                 if (bDisconnect) {
                     SerialMode = eSerialMode.eCLOSED;
                 }
+                // Outside the binary session no answer can come, so a request that is queued or
+                // in flight fails at once instead of waiting for a device that is not there.
+                if ((SerialMode != eSerialMode.eTEXNET) && ((RequestStatus == eRequestStatus.eNEW_REQUEST) || (RequestStatus == eRequestStatus.eWAITTING))) {
+                    RequestStatus = eRequestStatus.eFAIL;
+                }
                 switch (SerialMode) {
                     case eSerialMode.eCLOSED:
                         if (TheSerialPort.IsOpen) {
@@ -461,7 +466,7 @@ namespace DorsaTra {
                         // property is used even when portIdx is -1.
                         if ((portIdx >= 0) || (!AutoDetectPort)) {
                             if (!TheSerialPort.IsOpen) {
-                                Task.Delay(200);
+                                System.Threading.Thread.Sleep(200);
                                 try {
                                     TheSerialPort.BaudRate = 9600;
                                     TheSerialPort.Open();
@@ -795,9 +800,9 @@ namespace DorsaTra {
                                     // The opcode chosen here must match the one sent in eFLOW.
                                     // bSensorOrderByModel selects the alternate pressure read.
                                     if (bSensorOrderByModel) {
-                                        op = (opcode == cREPiTEXNetOpcodes.OPC_READ_PRESSURE_2) && (length >= 8);
+                                        op = (opcode == cREPiTEXNetOpcodes.OPC_READ_PRESSURE_2) && (length >= 20);
                                     } else {
-                                        op = (opcode == cREPiTEXNetOpcodes.OPC_READ_PRESSURE) && (length >= 8);
+                                        op = (opcode == cREPiTEXNetOpcodes.OPC_READ_PRESSURE) && (length >= 20);
                                     }
                                     if (op) {
                                         float theReading;
@@ -840,7 +845,7 @@ namespace DorsaTra {
                             int length;
                             if (!TexNET.isWaitingAnswer()) {
                                 if (TexNET.getAnswer(out opcode, out msg, out length)) {
-                                    if ((opcode == cREPiTEXNetOpcodes.OPC_READ_RAW) && (length >= 8)) {
+                                    if ((opcode == cREPiTEXNetOpcodes.OPC_READ_RAW) && (length >= 12)) {
                                         // Reply layout: offset 0 is local raw value, 4 is remote
                                         // raw value and 8 is temperature.
                                         float theReading = BitConverter.ToSingle(msg, 0);
@@ -1829,7 +1834,7 @@ namespace DorsaTra {
                     version = "";
                     return false;
                 }
-                version = Encoding.ASCII.GetString(NewRequest.Msg, 0, 10);
+                version = Encoding.ASCII.GetString(NewRequest.Msg, 0, 10).Replace("\0", string.Empty);
                 Version = version;
                 return true;
             }
@@ -2084,6 +2089,8 @@ namespace DorsaTra {
         }
 
         public bool SetFeedBleedConfig(cREPiTEXNetFeedBleed FeedBleedConfig) {
+            if (!bActive)
+                return false;
             setLocked(false);
             while ((RequestStatus == eRequestStatus.eNEW_REQUEST) || (RequestStatus == eRequestStatus.eWAITTING)) {
                 System.Threading.Thread.Sleep(10);

@@ -42,6 +42,7 @@ namespace Devices
         public float ZeroCorrection;           // taken by the zero command
         public float Temperature = 23.5f;
         public float TimeConstant = 0.2f;      // s, approach to the setpoint while running
+        public int ReadingLength = int.MaxValue; // bytes sent of each reading answer (P, Q, R); fewer gives short replies
         float speed, acceleration;
         readonly Stopwatch clock = Stopwatch.StartNew();
         double lastTime;
@@ -56,9 +57,9 @@ namespace Devices
         {
             byte[] ack = new byte[0];
             // Readings: local, remote, temperature, speed, acceleration / raw local, raw remote, temperature.
-            On('P', p => Floats(Reading, Reading, Temperature, speed, acceleration));
-            On('Q', p => Floats(Reading, Reading, Temperature, speed, acceleration));
-            On('R', p => Floats(Raw(Reading), Raw(Reading), Temperature));
+            On('P', p => Cut(Floats(Reading, Reading, Temperature, speed, acceleration)));
+            On('Q', p => Cut(Floats(Reading, Reading, Temperature, speed, acceleration)));
+            On('R', p => Cut(Floats(Raw(Reading), Raw(Reading), Temperature)));
             // Identification.
             On('n', p => Text(SerialNumber, 20));
             On('N', p => { SerialNumber = Trim(p, 11); return ack; });
@@ -155,6 +156,8 @@ namespace Devices
         }
 
         static float Raw(float reading) { return 100000f + reading * 10f; }
+
+        byte[] Cut(byte[] reading) { return reading.Length > ReadingLength ? Copy(reading, ReadingLength) : reading; }
 
         // ---- payload helpers ----
         public static byte[] Floats(params float[] values)

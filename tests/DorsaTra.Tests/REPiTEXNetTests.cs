@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using System.Threading.Tasks;
 using Devices;
 using Xunit;
 using static DorsaTra.Tests.PtyPair;
@@ -41,6 +42,8 @@ namespace DorsaTra.Tests
                 var driver = Connected(pty);
                 Assert.Equal("SN123456789", driver.SerialNumber);
                 Assert.Equal("1.0.0.7", driver.Version);
+                Assert.True(driver.getVersion(out string version));
+                Assert.Equal("1.0.0.7", version);
                 Assert.Equal("REPi-104-20/0000-1", driver.Model);
                 Assert.Equal(10000f, driver.Sensor.Range);
                 Assert.Equal(10000f, driver.SensorRemote.Range);
@@ -66,6 +69,40 @@ namespace DorsaTra.Tests
                 Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 9f));
                 driver.Disconnect();
             }
+        }
+
+        [Fact]
+        public void ShortReadingRepliesAreSkippedAndPollingGoesOn()
+        {
+            using (var pty = new PtyPair(4))
+            using (var device = new REPiTEXNetStandIn { SensorOffset = 7f, ReadingLength = 8 })
+            {
+                device.Start(pty.DevicePort);
+                var driver = Connected(pty);
+                // A request is served only after a pressure and a raw reply were handled.
+                var set = Task.Run(() => driver.setSetpoint(1000f));
+                Assert.True(set.Wait(5000) && set.Result);
+                Assert.Equal(1000f, device.Setpoint);
+                device.ReadingLength = int.MaxValue;
+                Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 7f));
+                driver.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void RequestsFailWhenNoDeviceCanAnswer()
+        {
+            var idle = new cREPiTEXNet();                   // never connected
+            var write = Task.Run(() => idle.SetFeedBleedConfig());
+            Assert.True(write.Wait(5000));
+            Assert.False(write.Result);
+
+            var absent = new cREPiTEXNet { SerialPort = "/dev/ttyUSB5" };   // no such port
+            absent.Connect();
+            var read = Task.Run(() => absent.getSetpoint(out float _));
+            Assert.True(read.Wait(5000));
+            Assert.False(read.Result);
+            absent.Disconnect();
         }
 
         [Fact]
