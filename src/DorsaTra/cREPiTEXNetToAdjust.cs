@@ -342,9 +342,9 @@ namespace DorsaTra
 
         public Boolean CalcCoeficients()
         {
-            this.CalcCoeficients(this.LocalSensorAdjustedPoints, this.REPiTEXNet.LocalSensorProperties);
-            this.CalcCoeficients(this.RemoteSensorAdjustedPoints, this.REPiTEXNet.RemoteSensorProperties);
-            return true;
+            // Both sensors are fitted; the non-short-circuit & keeps the remote fit after a local failure.
+            return this.CalcCoeficients(this.LocalSensorAdjustedPoints, this.REPiTEXNet.LocalSensorProperties)
+                & this.CalcCoeficients(this.RemoteSensorAdjustedPoints, this.REPiTEXNet.RemoteSensorProperties);
         }
 
         /// <summary>
@@ -354,11 +354,11 @@ namespace DorsaTra
         {
             if ((SensorID & cREPiTEXNetConstants.LocalSensorID) != 0)
             {
-                this.CalcCoeficients(this.LocalSensorAdjustedPoints, this.REPiTEXNet.LocalSensorProperties);
+                return this.CalcCoeficients(this.LocalSensorAdjustedPoints, this.REPiTEXNet.LocalSensorProperties);
             }
             else if ((SensorID & cREPiTEXNetConstants.RemoteSensorID) != 0)
             {
-                this.CalcCoeficients(this.RemoteSensorAdjustedPoints, this.REPiTEXNet.RemoteSensorProperties);
+                return this.CalcCoeficients(this.RemoteSensorAdjustedPoints, this.REPiTEXNet.RemoteSensorProperties);
             }
 
             return true;
@@ -398,20 +398,18 @@ namespace DorsaTra
                 Temperatures.Add((Double)Adjust.Temperature);
             }
 
-            // All X values are shifted by the mean raw zero, so the curve passes through the
-            // origin. For example, zero readings of 1000 and 1002 give ZeroRaw 1001, and a raw
-            // 1501 becomes X 500.
+            // All X values are shifted by the mean raw zero, truncated to the whole count the
+            // device stores, so the curve passes through the origin. For example, zero readings
+            // of 1000 and 1002 give ZeroRaw 1001, and a raw 1501 becomes X 500.
             if (Zeros.Count > 0)
             {
-                Double Zero = Accord.Statistics.Measures.Mean(Zeros.ToArray());
+                Double Zero = Math.Truncate(Accord.Statistics.Measures.Mean(Zeros.ToArray()));
 
                 for (int i = 0; i < QI.Count; i++)
                 {
                     QI[i].X -= Zero;
                 }
 
-                // The cast truncates, so a mean of 1001.7 is stored as 1001, while X was shifted
-                // by the full 1001.7.
                 SensorProperties.ZeroRaw = (int)Zero;
             }
             else
