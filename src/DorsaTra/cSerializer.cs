@@ -28,9 +28,16 @@ namespace DorsaTra
         {
             int size = Marshal.SizeOf(typeof(T));
             IntPtr dataPtr = Marshal.AllocHGlobal(size);
-            Marshal.Copy(array, 0, dataPtr, size);
-            T s = (T)Marshal.PtrToStructure(dataPtr, typeof(T));
-            Marshal.FreeHGlobal(dataPtr);
+            T s;
+            try
+            {
+                Marshal.Copy(array, 0, dataPtr, size);
+                s = (T)Marshal.PtrToStructure(dataPtr, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(dataPtr);
+            }
             // A round trip that must reproduce the input exactly. An array longer or shorter than
             // the struct, or with bytes that do not survive the round trip, throws
             // IndexOutOfRangeException.
@@ -50,9 +57,16 @@ namespace DorsaTra
         {
             int size = Marshal.SizeOf(typeof(T));
             IntPtr dataPtr = Marshal.AllocHGlobal(size);
-            Marshal.Copy(array, startIndex, dataPtr, size);
-            T s = (T)Marshal.PtrToStructure(dataPtr, typeof(T));
-            Marshal.FreeHGlobal(dataPtr);
+            T s;
+            try
+            {
+                Marshal.Copy(array, startIndex, dataPtr, size);
+                s = (T)Marshal.PtrToStructure(dataPtr, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(dataPtr);
+            }
             return s;
         }
     }
