@@ -237,12 +237,13 @@ namespace DorsaTra
         }
 
         /// <summary>
-        /// Stores TargetRange before the request, so the value is in place when the task starts
-        /// connecting.
+        /// TargetRange is the calibrator's range in kPa, the unit it is read in (as cREPi's). It
+        /// sets the sensor range, and with it the regulation band, before the request.
         /// </summary>
         public void Connect(float TargetRange)
         {
             this.TargetRange = TargetRange;
+            PressureSensor.SetRange(TargetRange * 1000);
             Connect();
         }
 
@@ -421,7 +422,15 @@ namespace DorsaTra
                         break;
                     case eCommunicationMSatate.ePOLLING:
                         // run protocol
-                        communicationPoll();
+                        try
+                        {
+                            communicationPoll();
+                        }
+                        catch
+                        {
+                            // Port I/O failed (unit unplugged): reopen through setup.
+                            commRetry = 0;
+                        }
 
                         // check message not timeot
                         if (commRetry == 0)
@@ -516,9 +525,9 @@ namespace DorsaTra
                                 ConnectionStatus = eConnectionStatus.eCONNECTED;
                                 if (message.opcode == "OCODE")
                                 {
-                                    // Reads parameters[0] without checking its length, so an OCODE
-                                    // answer with no parameters throws on the task thread.
-                                    SerialNumber = message.parameters[0];
+                                    // An OCODE answer with no parameters gives an empty serial
+                                    // number.
+                                    SerialNumber = message.parameters != null ? message.parameters[0] : "";
                                     SerialNumberReceived = true;
                                     bError = false;
                                     RequestMState = eRequestMState.ePRESSURE;
@@ -580,7 +589,7 @@ namespace DorsaTra
                                 ConnectionStatus = eConnectionStatus.eCONNECTED;
                                 if (message.opcode == "OUNIT")
                                 {
-                                    if (message.parameters[0] == "OK")
+                                    if (message.parameters != null && message.parameters[0] == "OK")
                                     {
                                         RequestMState = eRequestMState.ePRESSURE;
                                         unitChanged = true;
@@ -633,8 +642,8 @@ namespace DorsaTra
                     RequestMState = eRequestMState.ePRESSURE_ANSWER;
                     break;
 
-                // A reading is accepted only when its unit field is KPA. Any other unit causes the
-                // unit to be set again before polling continues.
+                // A reading is accepted only when its unit field is KPA. Any other or missing unit
+                // causes the unit to be set again before polling continues.
                 case eRequestMState.ePRESSURE_ANSWER:
                     // check receive state
                     if (!AdtProtocol.isWaitingAnswer() )
@@ -648,7 +657,7 @@ namespace DorsaTra
                                 ConnectionStatus = eConnectionStatus.eCONNECTED;
                                 if (message.opcode == "MRMD")
                                 {
-                                    if (message.parameters[1] == "KPA")
+                                    if (message.parameters != null && message.parameters.Count > 1 && message.parameters[1] == "KPA")
                                     {
                                         float pressure;
                                         // A decimal comma is turned into a point before invariant

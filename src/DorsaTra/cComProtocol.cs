@@ -173,16 +173,19 @@ namespace DorsaTra
                         if ((char)data == ':')
                         {
                             this.ProtocolState = eProtocolState.eWAIT_PARAMETERS;
-                            // A ':' starts a new parameter; this assumes a parameter character
-                            // already created the list, since it is still null if ':' comes
-                            // straight after the opcode separator.
+                            // A ':' starts a new parameter; straight after the opcode separator
+                            // it also closes an empty first one.
+                            if (this.AdtFrame.parameters == null)
+                            {
+                                this.AdtFrame.parameters = new List<string> { "" };
+                            }
                             this.AdtFrame.parameters.Add("");
                         }
                         else if ((char)data == '\0')
                         {
 
-                            // A frame ends at the NUL byte; the following LF is then read as an
-                            // address byte in eWAIT_ADDRESS.
+                            // A frame ends at the NUL byte; an LF after it is skipped in
+                            // eWAIT_CR.
                             if (this.RequestState == eRequestState.eREQUEST_SENT || this.RequestState == eRequestState.eWAITING_ANSER)
                             {
                                 this.RequestState = eRequestState.eNEW_ANSWER;
@@ -195,7 +198,7 @@ namespace DorsaTra
                             this.lastStringSent = "";
                             this.bError = false;
 
-                            this.ProtocolState = eProtocolState.eWAIT_ADDRESS;
+                            this.ProtocolState = eProtocolState.eWAIT_CR;
                         }
                         else
                         {
@@ -214,24 +217,19 @@ namespace DorsaTra
                         break;
 
 
-                    // No transition into eWAIT_CR exists in this switch, so this branch is reached
-                    // only if the state is set elsewhere.
+                    // The frame was queued at its NUL: an LF after it ends it, any other byte is
+                    // already the next frame's address.
                     case eProtocolState.eWAIT_CR:
 
                         if ((char)data == '\n' )
                         {
-                            if (this.RequestState == eRequestState.eREQUEST_SENT || this.RequestState == eRequestState.eWAITING_ANSER)
-                            {
-                                this.RequestState = eRequestState.eNEW_ANSWER;
-                            }
-
-                            this.ReceivedMessages.Add(this.AdtFrame);
-                            this.AdtFrame = new cAdditelFrame();
-                            this.lastStringSent = "";
-                            this.bError = false;
+                            this.ProtocolState = eProtocolState.eWAIT_ADDRESS;
                         }
-
-                        this.ProtocolState = eProtocolState.eWAIT_ADDRESS;
+                        else
+                        {
+                            this.AdtFrame.address = data;
+                            this.ProtocolState = eProtocolState.eWAIT_ADDRESS_SEPARATOR;
+                        }
                         break;
 
                 }
@@ -243,7 +241,7 @@ namespace DorsaTra
 
             // One second without traffic drops the pending request and flags an error; the queued
             // frame is removed only if it was never sent.
-            if (this.RequestState != eRequestState.eSTANDBY && (MessageTimer.ElapsedMilliseconds) > 1000)
+            if (this.RequestState != eRequestState.eSTANDBY && this.RequestState != eRequestState.eNEW_ANSWER && (MessageTimer.ElapsedMilliseconds) > 1000)
             {
                 if (RequestState == eRequestState.eREQUEST_TO_SEND)
                 {

@@ -368,7 +368,15 @@ namespace DorsaTra
                         }
                         break;
                     case eCommunicationMSatate.ePOLLING:
-                        communicationPoll();
+                        try
+                        {
+                            communicationPoll();
+                        }
+                        catch
+                        {
+                            // Port I/O failed (unit unplugged): rebuild the link through setup.
+                            commRetry = 0;
+                        }
                         // When commRetry reaches zero the link is rebuilt through setup. The
                         // configuration answer forces this directly on a range mismatch.
                         if (commRetry == 0)
@@ -650,15 +658,14 @@ namespace DorsaTra
                         if (CRLFProtocol.isWaitingAnswer() == false || CRLFProtocol.isNewMessagePending())
                         {
                             String ans = null;
-                            // The name is inverted. true means keep waiting. It becomes false on
-                            // an error, after 100 ms, or on an "ERRO!" or "OK" reply, and then the
-                            // state stays here.
-                            bool timeout = true;
+                            // Becomes true on an error, after 100 ms, or on an "ERRO!" or "OK"
+                            // reply; until then the state keeps waiting here.
+                            bool timeout = false;
 
                             if (CRLFProtocol.Error() || TimerToReceiveMsg.ElapsedMilliseconds > 100)
                             {
                                 //Comm error or timeout
-                                timeout = false;
+                                timeout = true;
                             }
 
                             do
@@ -673,13 +680,13 @@ namespace DorsaTra
                                     if (ans == "ERRO!")
                                     {
                                         //Device answered with error
-                                        timeout = false;
+                                        timeout = true;
                                     }
                                     else if (ans == "OK")
                                     {
                                         bError = false;
                                         //Received sucess
-                                        timeout = false;
+                                        timeout = true;
 
                                         switch (OtherRequest)
                                         {
@@ -715,10 +722,9 @@ namespace DorsaTra
                                                 '_',
                                             });
 
-                                            // Requires at least three parts, unlike the
-                                            // configuration step, so a plain "r=800" is ignored
-                                            // here.
-                                            if (strBuff.Count() >= 3 && strBuff[0] == "r")
+                                            // As in the configuration step, "r=800" gives
+                                            // Range 800.
+                                            if (strBuff.Count() >= 2 && strBuff[0] == "r")
                                             {
                                                 int r;
                                                 if (int.TryParse(strBuff[1], out r))
@@ -732,8 +738,7 @@ namespace DorsaTra
 
                             } while (ans != null);
 
-                            // The request moves back to the pressure poll only while timeout is
-                            // still true.
+                            // The request moves back to the pressure poll once the wait has ended.
                             if (timeout)
                             {
                                 RequestMState = eRequestMState.ePRESSURE;

@@ -18,6 +18,7 @@ namespace Devices
         public bool Running;
         public bool Paused;
         public double Leak;       // kPa lost per tick while paused (negative: gained), for leak tests
+        public string Unanswered; // a command that gets no answer once (a lost line)
 
         readonly StringBuilder line = new StringBuilder();
 
@@ -35,7 +36,8 @@ namespace Devices
         void Answer(string cmd)
         {
             double value;
-            if (cmd == "c") Send("r=" + Range + "\r\nn=" + SerialNumber + "\r\nOK\r\n");
+            if (cmd == Unanswered) Unanswered = null;
+            else if (cmd == "c") Send("r=" + Range + "\r\nn=" + SerialNumber + "\r\nOK\r\n");
             else if (cmd == "l") Send("l=" + Pressure.ToString("0.000", CultureInfo.InvariantCulture) + "\r\n");
             else if (cmd.StartsWith("p=") && double.TryParse(cmd.Substring(2).Replace(',', '.'),
                 NumberStyles.Float, CultureInfo.InvariantCulture, out value)) { Setpoint = value; Send("OK\r\n"); }

@@ -12,6 +12,14 @@ namespace DorsaTra.Tests
     {
         static bool Connected(cPressureRegulator r) => r.ConnectionStatus == eConnectionStatus.eCONNECTED;
 
+        /// <summary>From now on, whether the link status has changed (dropped or reconnecting).</summary>
+        static Func<bool> StatusChanges(cPressureRegulator r)
+        {
+            bool changed = false;
+            r.PropertyChanged += (s, e) => changed |= e.PropertyName == "ConnectionStatus";
+            return () => changed;
+        }
+
         [Fact]
         public void REPiConnectsOnNamedPortAndAutoAndReadsPressure()
         {
@@ -60,7 +68,7 @@ namespace DorsaTra.Tests
         public void REPiSetpointGoPauseStopAndReachSetpoint()
         {
             using (var pty = new PtyPair(22))
-            using (var device = new REPiStandIn())
+            using (var device = new REPiStandIn { Unanswered = "G" })   // the first run command is lost: sent again, the link kept
             {
                 device.Start(pty.DevicePort, 9600);
                 var repi = new cREPi();
@@ -70,8 +78,10 @@ namespace DorsaTra.Tests
                 try
                 {
                     Assert.True(WaitFor(() => Connected(repi)));
+                    var dropped = StatusChanges(repi);
                     repi.Setpoint = 300000;
                     Assert.True(WaitFor(() => repi.isRegulating() && device.Setpoint == 300));
+                    Assert.False(dropped());
                     Assert.True(WaitFor(() => repi.ReachSetpoint && Math.Abs(repi.PressureSensor.Pressure - 300000) <= 8000));
                     repi.Pause();
                     Assert.True(WaitFor(() => !repi.isRegulating() && device.Paused));
@@ -116,6 +126,39 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
+        public void RegulatorsReconnectWhenTheCableIsPluggedBackIn()
+        {
+            foreach (var pair in new[] { Tuple.Create((cPressureRegulator)new cREPi(), (Func<double, DeviceStandIn>)(p => new REPiStandIn { Running = true, Setpoint = p, Pressure = p })),
+                                         Tuple.Create((cPressureRegulator)new cAdditel(), (Func<double, DeviceStandIn>)(p => new AdditelStandIn { Pressure = p })) })
+            {
+                cPressureRegulator regulator = pair.Item1;
+                var pty = new PtyPair(29);
+                var device = pair.Item2(100);
+                device.Start(pty.DevicePort, 9600);
+                regulator.setSerialPort(pty.ProgramPort);
+                regulator.Init();
+                regulator.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(regulator) && regulator.PressureSensor.UnfilteredPressure == 100000f));
+                    // Unplugged while polling (the port fails), then plugged into another unit.
+                    pty.Dispose();
+                    device.Dispose();
+                    pty = new PtyPair(29);
+                    device = pair.Item2(200);
+                    device.Start(pty.DevicePort, 9600);
+                    Assert.True(WaitFor(() => Connected(regulator) && regulator.PressureSensor.UnfilteredPressure == 200000f));
+                }
+                finally
+                {
+                    regulator.Disconnect();
+                    device.Dispose();
+                    pty.Dispose();
+                }
+            }
+        }
+
+        [Fact]
         public void AdditelConnectsOnNamedPortAndAutoAndReadsPressureInPa()
         {
             using (var pty = new PtyPair(25))
@@ -130,10 +173,66 @@ namespace DorsaTra.Tests
                 {
                     Assert.True(WaitFor(() => Connected(additel) && additel.PressureSensor.UnfilteredPressure == 250000f));
                     Assert.Equal("KPA", device.Unit);
+                    // Answers end with NUL and LF: none is lost, so no request times out.
+                    Assert.False(WaitFor(() => additel.Error(), 2500));
                     additel.Disconnect();
                     additel.setSerialPort(null);
                     additel.Connect();
                     Assert.True(WaitFor(() => Connected(additel) && !additel.Error(), 20000));
+                }
+                finally { additel.Disconnect(); }
+            }
+        }
+
+        /// <summary>A cAdditel on this pair, its task started, not yet connected.</summary>
+        static cAdditel Additel(PtyPair pty, AdditelStandIn device)
+        {
+            device.Start(pty.DevicePort, 9600);
+            var additel = new cAdditel();
+            additel.setSerialPort(pty.ProgramPort);
+            additel.Init();
+            return additel;
+        }
+
+        [Fact]
+        public void AdditelKeepsPollingThroughAnswersWithEmptyOrMissingFields()
+        {
+            using (var pty = new PtyPair(29))
+            using (var device = new AdditelStandIn { SerialNumber = "", Pressure = 250 })
+            {
+                var additel = Additel(pty, device);
+                additel.Connect();
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(additel) && additel.PressureSensor.UnfilteredPressure == 250000f));
+                    var dropped = StatusChanges(additel);
+                    // A reading without its unit; an empty reading before the unit.
+                    foreach (var reading in new[] { "300.000", ":KPA" })
+                    {
+                        device.NextReading = reading;
+                        Assert.True(WaitFor(() => device.NextReading == null));
+                        device.Pressure += 50;
+                        Assert.True(WaitFor(() => additel.PressureSensor.UnfilteredPressure == device.Pressure * 1000));
+                    }
+                    Assert.False(dropped());
+                }
+                finally { additel.Disconnect(); }
+            }
+        }
+
+        [Fact]
+        public void AdditelConnectWithTargetRangeSetsTheRegulationBand()
+        {
+            using (var pty = new PtyPair(29))
+            using (var device = new AdditelStandIn { Unit = "KPA", Pressure = 250 })
+            {
+                var additel = Additel(pty, device);
+                additel.Setpoint = 245000;
+                additel.Connect(300);   // kPa: the band is 1 % of 300 kPa
+                try
+                {
+                    Assert.True(WaitFor(() => Connected(additel) && Math.Abs(additel.PressureSensor.Pressure - 250000) < 10));
+                    Assert.False(additel.ReachSetpoint);
                 }
                 finally { additel.Disconnect(); }
             }
