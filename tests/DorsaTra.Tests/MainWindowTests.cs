@@ -151,6 +151,7 @@ namespace DorsaTra.Tests
                 var chart = Get<Chart>(form, "Grafico");
                 var parameters = Get<cParameters>(form, "Parameters");
                 form.UnitTempo.SelectedValue = eTimeUnit.eSEC;
+                Assert.Equal("s", form.UnitTempo.Text);
                 foreach (var (box, text) in new[] { (form.DadosNoGrafico, "5"), (form.IntervaloTomada, "0.05"), (form.EscalaPressGraf_Max, "2"), (form.EscalaPressGraf_Min, "-1") })
                 {
                     box.Text = text;
@@ -180,6 +181,9 @@ namespace DorsaTra.Tests
                 var grid = Get<DataGridView>(form, "gridCyclesSetpoints");
                 var chart = Get<Chart>(form, "Grafico");
                 var cycle = Get<cCycleTest>(form, "CycleTest");
+                form.UnitTempo.SelectedValue = eTimeUnit.eSEC;   // a sample each 0.1 s
+                form.IntervaloTomada.Text = "0.1";
+                form.IntervaloTomada.DataBindings[0].WriteValue();
                 grid.Rows.Add("1", "1");   // as Mono leaves typed text: 1 kPa for 1 s
                 Call(form, "gridCyclesSetpoints_CellEndEdit", grid, new DataGridViewCellEventArgs(0, 0));
                 Call(form, "gridCyclesSetpoints_CellEndEdit", grid, new DataGridViewCellEventArgs(1, 0));
@@ -187,7 +191,7 @@ namespace DorsaTra.Tests
                 Get<Button>(form, "button1").PerformClick();
                 Assert.True(Pump(() => device.Setpoint == 1000f && chart.Series[0].Points.Count > 3));
                 Assert.True(Get<DataGridView>(form, "dataGridSampler").Rows.Count > 3);
-                Assert.True(chart.Series[0].Points.Last().XValue > 100);   // ms
+                Assert.InRange(chart.Series[0].Points.Last().XValue, 0.1, 10);   // s
                 Assert.True(Pump(() => cycle.Tests.Count == 2));
                 Get<Button>(form, "button2").PerformClick();
                 Assert.Equal(eCycleTestState.eIDLE, cycle.State);
