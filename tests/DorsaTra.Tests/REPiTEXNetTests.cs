@@ -71,6 +71,9 @@ namespace DorsaTra.Tests
             }
         }
 
+        /// <summary>A blocking driver call on a thread of its own: the drivers' loops of earlier tests hold pool threads.</summary>
+        static Task<bool> OwnThread(Func<bool> call) => Task.Factory.StartNew(call, TaskCreationOptions.LongRunning);
+
         [Fact]
         public void ShortReadingRepliesAreSkippedAndPollingGoesOn()
         {
@@ -80,8 +83,8 @@ namespace DorsaTra.Tests
                 device.Start(pty.DevicePort);
                 var driver = Connected(pty);
                 // A request is served only after a pressure and a raw reply were handled.
-                var set = Task.Run(() => driver.setSetpoint(1000f));
-                Assert.True(set.Wait(5000) && set.Result);
+                var set = OwnThread(() => driver.setSetpoint(1000f));
+                Assert.True(set.Wait(10000) && set.Result);
                 Assert.Equal(1000f, device.Setpoint);
                 device.ReadingLength = int.MaxValue;
                 Assert.True(WaitFor(() => driver.Sensor.UnfilteredPressure == 7f));
@@ -93,14 +96,14 @@ namespace DorsaTra.Tests
         public void RequestsFailWhenNoDeviceCanAnswer()
         {
             var idle = new cREPiTEXNet();                   // never connected
-            var write = Task.Run(() => idle.SetFeedBleedConfig());
-            Assert.True(write.Wait(5000));
+            var write = OwnThread(() => idle.SetFeedBleedConfig());
+            Assert.True(write.Wait(10000));
             Assert.False(write.Result);
 
             var absent = new cREPiTEXNet { SerialPort = "/dev/ttyUSB5" };   // no such port
             absent.Connect();
-            var read = Task.Run(() => absent.getSetpoint(out float _));
-            Assert.True(read.Wait(5000));
+            var read = OwnThread(() => absent.getSetpoint(out float _));
+            Assert.True(read.Wait(10000));
             Assert.False(read.Result);
             absent.Disconnect();
         }
