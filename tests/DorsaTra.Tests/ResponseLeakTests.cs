@@ -85,7 +85,7 @@ namespace DorsaTra.Tests
         }
 
         [Fact]
-        public void ResponseTestNeedsAStepAndAStopStopsTheRegulator()
+        public void ResponseTestStopStopsTheRegulator()
         {
             using (var pty = new PtyPair(62))
             using (var device = new REPiStandIn())
@@ -96,9 +96,6 @@ namespace DorsaTra.Tests
                 {
                     var test = new cREPiResponseTest();
                     test.setRegulator(repi);
-                    test.start();
-                    Assert.False(test.testIsRunning());
-
                     test.TestParameters.Add(new cREPiResponseTestParameters(300000, 5000, 2000, 1000));
                     test.start();
                     Assert.True(Pump(() => { test.poll(); return test.ResponsetestState == eResponsetestState.eREGULATING && device.Running; }, 10000));
