@@ -316,7 +316,7 @@ namespace DorsaTra
                         {
                             if (!TheSerialPort.IsOpen)
                             {
-                                Task.Delay(200).Wait();
+                                Thread.Sleep(200);
                                 try
                                 {
                                     TheSerialPort.BaudRate = 19200;
